@@ -63,7 +63,6 @@ namespace ObdaNor
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "ObdaNor";
             this.TopMost = true;
-            this.Load += new System.EventHandler(this.DetectInterfereForm_Load);
             this.Shown += new System.EventHandler(this.DetectInterfereForm_Shown);
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace ObdaNor
@@ -10,24 +9,9 @@ namespace ObdaNor
     /// </summary>
     public partial class DetectInterfereForm : Form
     {
-        private const int LabelMargin = 12;
-
         public DetectInterfereForm()
         {
             InitializeComponent();
-        }
-
-        private void DetectInterfereForm_Load(object sender, EventArgs e)
-        {
-            // Label_Warning sizes itself to its text; widen the notice when the text is wider
-            // than the form MainForm chose, and centre the label again.
-            int neededWidth = Label_Warning.Width + LabelMargin * 2;
-            if (ClientSize.Width < neededWidth)
-            {
-                ClientSize = new Size(neededWidth, ClientSize.Height);
-                CenterToScreen();
-            }
-            Label_Warning.Left = (ClientSize.Width - Label_Warning.Width) / 2;
         }
 
         private void DetectInterfereForm_Shown(object sender, EventArgs e)

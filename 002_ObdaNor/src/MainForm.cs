@@ -579,7 +579,7 @@ namespace ObdaNor
 
                 outBuffer[0] = 2; // Feature
                 outBuffer[1] = 1; // flash
-                outBuffer[2] = Convert.ToByte(decimal.ToInt32(numeric_threshold.Value + 32) & 0xFF);
+                outBuffer[2] = Convert.ToByte(decimal.ToInt32(32) & 0xFF);
                 outBuffer[3] = Convert.ToByte(0 >> 8 & 0xFF);
 
                 Win32Api.WriteFile(OpenHIDHandle, outBuffer, 64, out NumberofBytesWritten, IntPtr.Zero);
