@@ -20,6 +20,7 @@ namespace ObdaNor.Tests
         public readonly MainForm Form;
         readonly System.Windows.Forms.Timer dialogTimer = new System.Windows.Forms.Timer { Interval = 50 };
         readonly List<Func<Form, bool>> dialogHandlers = new List<Func<Form, bool>>();
+        readonly HashSet<Form> handled = new HashSet<Form>();
 
         public string LogPath { get { return Path.Combine(Dir, "log.txt"); } }
         public string PenPath { get { return Path.Combine(Dir, "pen.txt"); } }
@@ -45,12 +46,13 @@ namespace ObdaNor.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
             dialogTimer.Tick += delegate
             {
-                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => !handled.Contains(f)).ToArray())
                 {
                     Func<Form, bool> handler = dialogHandlers.FirstOrDefault(h => h(open));
                     if (handler != null)
                     {
                         dialogHandlers.Remove(handler);
+                        handled.Add(open);
                     }
                 }
             };
@@ -171,7 +173,7 @@ namespace ObdaNor.Tests
                 {
                     texts.Add((string)f.GetType().GetField("msgbox_text", Any).GetValue(f));
                 }
-                ((Button[])f.GetType().GetField("buttons", Any).GetValue(f)).First(b => b != null && b.DialogResult == answer).PerformClick();
+                f.DialogResult = answer;
                 return true;
             });
         }
@@ -183,6 +185,12 @@ namespace ObdaNor.Tests
             if (reader != null)
             {
                 reader.Abort();
+            }
+            // The preview's timer is not one of the form's components.
+            System.Windows.Forms.Timer imagetimer = Get<System.Windows.Forms.Timer>("imagetimer");
+            if (imagetimer != null)
+            {
+                imagetimer.Dispose();
             }
             Get<NotifyIcon>("notifyIcon1").Visible = false;
             foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())

@@ -10,7 +10,7 @@ namespace ObdaNor.Tests
 {
     public class StartTests
     {
-        public static readonly byte[] Calibrated = Rig.Corners(700, 500, 1850, 450, 500, 1200, 2200, 1250);
+        public static readonly byte[] Calibrated = Rig.Corners(900, 600, 1700, 600, 900, 1100, 1700, 1100);
 
         [Fact]
         public void StartFindsTheDeviceReadsItsCalibrationAndStartsTheReader()
@@ -19,12 +19,12 @@ namespace ObdaNor.Tests
             {
                 Assert.True(rig.Get<NotifyIcon>("notifyIcon1").Visible);
                 Assert.True(new[] { "Menu_Calibration", "Menu_Preview", "Menu_ImageCalibration", "Menu_DeviceSetting" }.All(m => rig.Menu(m).Enabled));
-                Assert.Equal("(1850,450)", rig.Get<Label>("Pt2_list").Text);
+                Assert.Equal("(1700,600)", rig.Get<Label>("Pt2_list").Text);
                 Assert.True(rig.Get<Thread>("Read_Write_Thread").IsAlive);
                 Assert.Contains("RegisterHotKey id=111 mod=2 vk=81", rig.Log());
                 // The corners read from flash map onto the calibration targets.
                 float x = 0, y = 0;
-                rig.Get<Warper>("warper").warp(1850, 450, ref x, ref y);
+                rig.Get<Warper>("warper").warp(1700, 600, ref x, ref y);
                 Assert.Equal(Screen.PrimaryScreen.Bounds.Width * 0.9, x, 0);
                 Assert.Equal(Screen.PrimaryScreen.Bounds.Height * 0.1, y, 0);
             }
@@ -35,7 +35,7 @@ namespace ObdaNor.Tests
         {
             using (Rig rig = new Rig(device: false))
             {
-                Assert.False(new[] { "Menu_Calibration", "Menu_Preview", "Menu_ImageCalibration", "Menu_DeviceSetting" }.Any(m => rig.Menu(m).Enabled));
+                Assert.DoesNotContain(new[] { "Menu_Calibration", "Menu_Preview", "Menu_ImageCalibration", "Menu_DeviceSetting" }, m => rig.Menu(m).Enabled);
                 Assert.Null(rig.Get<Thread>("Read_Write_Thread"));
                 Assert.True(rig.Menu("Menu_About").Enabled);
             }
