@@ -31,6 +31,20 @@ namespace ObdaNor.Tests
         }
 
         [Fact]
+        public void StartIsRefusedWhileAnotherInstanceHoldsTheMutex()
+        {
+            // Mono keeps named mutexes inside one process, so the other instance is this one.
+            bool created;
+            using (Mutex other = new Mutex(true, "ObdaNor", out created))
+            {
+                Assert.True(created);
+                typeof(MainForm).Assembly.EntryPoint.Invoke(null, null);
+                Assert.Empty(System.Windows.Forms.Application.OpenForms);
+                other.ReleaseMutex();
+            }
+        }
+
+        [Fact]
         public void StartWithoutDeviceLeavesTheDeviceMenusDisabled()
         {
             using (Rig rig = new Rig(device: false))
