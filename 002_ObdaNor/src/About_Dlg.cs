@@ -8,15 +8,7 @@ namespace ObdaNor
         {
             InitializeComponent();
 
-            // ProductVersion may carry build metadata after '+' (such as a commit id); only the
-            // version itself is shown.
-            string version = Application.ProductVersion;
-            int plus = version.IndexOf('+');
-            if (plus >= 0)
-            {
-                version = version.Substring(0, plus);
-            }
-            label_Version.Text = string.Format("Version : {0}", version);
+            label_Version.Text = string.Format("Version : {0}", GetType().Assembly.GetName().Version);
         }
     }
 }

@@ -14,7 +14,6 @@ namespace ObdaNor
         private Control target;
         private Point start;
         private Point end;
-        private bool linear;
         private int frame;
         private int frames;
 
@@ -26,9 +25,8 @@ namespace ObdaNor
         }
 
         /// <summary>
-        /// Moves target from its current location to (x, y) in the given number of steps.
-        /// "easeoutexpo" (any case) eases out exponentially; any other easing name moves linearly.
-        /// With frames of 0 or less the control jumps straight to (x, y).
+        /// Moves target from its current location to (x, y) in the given number of steps, easing
+        /// out exponentially ("easeoutexpo", the only easing the program asks for).
         /// </summary>
         public void startTweenEvent(Control target, int x, int y, string easing, int frames)
         {
@@ -37,26 +35,13 @@ namespace ObdaNor
             this.target = target;
             this.start = target.Location;
             this.end = new Point(x, y);
-            this.linear = !string.Equals(easing, "easeoutexpo", StringComparison.OrdinalIgnoreCase);
             this.frame = 0;
             this.frames = frames;
-
-            if (frames <= 0)
-            {
-                target.Location = end;
-                return;
-            }
             timer.Start();
         }
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            if (target == null || target.IsDisposed)
-            {
-                timer.Stop();
-                return;
-            }
-
             frame++;
             if (frame >= frames)
             {
@@ -66,7 +51,7 @@ namespace ObdaNor
             }
 
             double t = (double)frame / frames;
-            double eased = linear ? t : 1 - Math.Pow(2, -10 * t);
+            double eased = 1 - Math.Pow(2, -10 * t);
             target.Location = new Point(
                 start.X + (int)Math.Round((end.X - start.X) * eased),
                 start.Y + (int)Math.Round((end.Y - start.Y) * eased));
