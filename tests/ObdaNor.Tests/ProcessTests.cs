@@ -55,11 +55,15 @@ namespace ObdaNor.Tests
                 try
                 {
                     Assert.True(Logged(log, "RegisterHotKey id=111 mod=2 vk=81"));
-                    Thread.Sleep(1500);
-                    // Right-click the icon at the right end of the tray, then choose the menu's
-                    // last item, Exit, with the keyboard.
-                    string[] geometry = Run("xdotool", "search --class trayer getwindowgeometry --shell %@").Split('\n');
-                    Func<string, int> value = key => int.Parse(geometry.Last(l => l.StartsWith(key + "=")).Substring(key.Length + 1));
+                    // Right-click the icon at the right end of the tray once it sits there, then
+                    // choose the menu's last item, Exit, with the keyboard.
+                    string[] geometry = null;
+                    Func<string, int> value = key => int.Parse(geometry.LastOrDefault(l => l.StartsWith(key + "="))?.Substring(key.Length + 1) ?? "0");
+                    for (int waited = 0; waited < 10000 && (geometry == null || value("WIDTH") < 20); waited += 250)
+                    {
+                        Thread.Sleep(250);
+                        geometry = Run("xdotool", "search --class trayer getwindowgeometry --shell %@").Split('\n');
+                    }
                     Run("xdotool", string.Format("mousemove {0} {1} click 3", value("X") + value("WIDTH") - 12, value("Y") + value("HEIGHT") / 2));
                     Thread.Sleep(1000);
                     Run("xdotool", "key Up");
