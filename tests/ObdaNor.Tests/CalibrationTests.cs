@@ -29,14 +29,7 @@ namespace ObdaNor.Tests
                     }
                 }
             }
-            string path = Path.Combine(rig.Dir, name);
-            using (FileStream f = File.Create(path))
-            {
-                byte[] header = System.Text.Encoding.ASCII.GetBytes("P5\n640 480\n255\n");
-                f.Write(header, 0, header.Length);
-                f.Write(pixels, 0, pixels.Length);
-            }
-            return path;
+            return rig.Frame(name, pixels);
         }
 
         static Rig WithFrames(bool targetsSeen)

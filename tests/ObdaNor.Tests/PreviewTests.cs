@@ -19,9 +19,7 @@ namespace ObdaNor.Tests
             {
                 pixels[i] = (byte)(i % 640 < 320 ? 200 : 0);
             }
-            string path = Path.Combine(rig.Dir, "half.pgm");
-            File.WriteAllBytes(path, System.Text.Encoding.ASCII.GetBytes("P5 640 480 255\n").Concat(pixels).ToArray());
-            Environment.SetEnvironmentVariable("STUB_FRAMES", path);
+            Environment.SetEnvironmentVariable("STUB_FRAMES", rig.Frame("half.pgm", pixels));
             return rig;
         }
 

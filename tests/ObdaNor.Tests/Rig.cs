@@ -74,6 +74,14 @@ namespace ObdaNor.Tests
             return flash;
         }
 
+        /// <summary>Writes a 640x480 grey camera frame (PGM) in the rig's folder; returns its path.</summary>
+        public string Frame(string name, byte[] pixels)
+        {
+            string path = Path.Combine(Dir, name);
+            File.WriteAllBytes(path, System.Text.Encoding.ASCII.GetBytes("P5\n640 480\n255\n").Concat(pixels).ToArray());
+            return path;
+        }
+
         public T Get<T>(string name)
         {
             return (T)typeof(MainForm).GetField(name, Any).GetValue(Form);
