@@ -550,7 +550,8 @@ EXPORT BOOL ReadFile(void *h, unsigned char *buf, DWORD n, int *nread, struct ov
     int got = 0;
     if (nread) *nread = 0;
     pthread_mutex_lock(&mu);
-    if (!h_get(h, H_DEV) || !buf) { pthread_mutex_unlock(&mu); return 0; }
+    /* a device that is gone (STUB_NODEVICE=1 set later) answers no read on its open handle */
+    if (!h_get(h, H_DEV) || !buf || nodevice()) { pthread_mutex_unlock(&mu); return 0; }
     struct hobj *ev = (ov && ov->hEvent) ? h_get(ov->hEvent, H_EVENT) : NULL;
     int reader = ov && ov->hEvent;   /* reads with an event are the reader thread's */
     if (ev) ev->signalled = 0;

@@ -55,7 +55,9 @@ namespace ObdaNor
             #endregion
             if (buffer[(int)g_HID_Report_Descriptor.FINGER_STATE_INDEX] == (byte)g_HID_Report_Descriptor.HID_REPORTID_MTOUCH && TouchDeviceFlag)
             {
+                Icon previousIcon = notifyIcon1.Icon;
                 notifyIcon1.Icon = new Icon(GetType(), "Connect.ico");
+                previousIcon.Dispose();
                 if (buffer[(int)g_HID_Report_Descriptor.FINGER_COUNT_INDEX] > 0)
                 {
                     // Each coordinate is a 16-bit value sent low byte first. Example: low 0x80
@@ -1475,7 +1477,9 @@ namespace ObdaNor
             else if ((buffer[(int)g_HID_Report_Descriptor.FINGER_STATE_INDEX] == (byte)g_HID_Report_Descriptor.HID_REPORTID_MTOUCH) && !TouchDeviceFlag)
             {
                 #region//Use touch pad as mouse device
+                Icon previousIcon = notifyIcon1.Icon;
                 notifyIcon1.Icon = new Icon(GetType(), "Connect.ico");
+                previousIcon.Dispose();
                 if (buffer[(int)g_HID_Report_Descriptor.FINGER_COUNT_INDEX] > 0)
                 {
                     screenPoint[0].X = buffer[(int)g_HID_Report_Descriptor.FINGER1_X_LOW_INDEX] + (buffer[(int)g_HID_Report_Descriptor.FINGER1_X_HIGH_INDEX] << 8);
@@ -1707,26 +1711,26 @@ namespace ObdaNor
                                         }
                                         else if ((warpedX <= (int)(screenWidth * calibrationMargin)) && (warpedY <= (3 * (screenHeight * calibrationMargin))))
                                         {
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, (int)screenHeight - (screenHeight * calibrationMargin), ActiveRightK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, (int)screenHeight - (screenHeight * calibrationMargin), ActiveLeftK, ref oriX, ref oriY);
                                             offsetXPoint3 = oriX - screenWidth * calibrationMargin;
 
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, warpedY, ActiveRightK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, warpedY, ActiveLeftK, ref oriX, ref oriY);
                                             offsetXPoint3Max = oriX - offsetXPoint3;
 
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, 0, (int)warpedY, ActiveRightK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, 0, (int)warpedY, ActiveLeftK, ref oriX, ref oriY);
                                             offsetXPoint3Min = oriX - offsetXPoint3;
                                             CorrectXPoint = offsetXPoint3Min + (offsetXPoint3Max - offsetXPoint3Min) / (screenWidth * calibrationMargin) * warpedX;
                                             warpedX = CorrectXPoint;
                                         }
                                         else if ((warpedX >= (int)(screenWidth - (screenWidth * calibrationMargin))) && (warpedY <= (2 * (screenHeight * calibrationMargin))))
                                         {
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)screenHeight - (screenHeight * calibrationMargin), ActiveLeftK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)screenHeight - (screenHeight * calibrationMargin), ActiveRightK, ref oriX, ref oriY);
                                             offsetXPoint4 = oriX - (screenWidth - (screenWidth * calibrationMargin));
 
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth, warpedY, ActiveLeftK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth, warpedY, ActiveRightK, ref oriX, ref oriY);
                                             offsetXPoint4Max = oriX - offsetXPoint4;
 
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)warpedY, ActiveLeftK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)warpedY, ActiveRightK, ref oriX, ref oriY);
                                             offsetXPoint4Min = oriX - offsetXPoint4;
                                             CorrectXPoint = offsetXPoint4Min + ((offsetXPoint4Max - offsetXPoint4Min) / (screenWidth * calibrationMargin) * (warpedX - (screenWidth - (screenWidth * calibrationMargin))));
                                             warpedX = CorrectXPoint;
@@ -1946,22 +1950,22 @@ namespace ObdaNor
                                         }
                                         else if ((warpedX <= (int)(screenWidth * calibrationMargin)) && (warpedY <= (3 * (screenHeight * calibrationMargin))))
                                         {
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, (int)screenHeight - (screenHeight * calibrationMargin), ActiveRightK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, (int)screenHeight - (screenHeight * calibrationMargin), ActiveLeftK, ref oriX, ref oriY);
                                             offsetXPoint3 = oriX - screenWidth * calibrationMargin;
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, warpedY, ActiveRightK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth * calibrationMargin, warpedY, ActiveLeftK, ref oriX, ref oriY);
                                             offsetXPoint3Max = oriX - offsetXPoint3;
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, 0, (int)warpedY, ActiveRightK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, 0, (int)warpedY, ActiveLeftK, ref oriX, ref oriY);
                                             offsetXPoint3Min = oriX - offsetXPoint3;
                                             CorrectXPoint = offsetXPoint3Min + (offsetXPoint3Max - offsetXPoint3Min) / (screenWidth * calibrationMargin) * warpedX;
                                             warpedX = CorrectXPoint;
                                         }
                                         else if ((warpedX >= (int)(screenWidth - (screenWidth * calibrationMargin))) && (warpedY <= (2 * (screenHeight * calibrationMargin))))
                                         {
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)screenHeight - (screenHeight * calibrationMargin), ActiveLeftK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)screenHeight - (screenHeight * calibrationMargin), ActiveRightK, ref oriX, ref oriY);
                                             offsetXPoint4 = oriX - (screenWidth - (screenWidth * calibrationMargin));
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth, warpedY, ActiveLeftK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, screenWidth, warpedY, ActiveRightK, ref oriX, ref oriY);
                                             offsetXPoint4Max = oriX - offsetXPoint4;
-                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)warpedY, ActiveLeftK, ref oriX, ref oriY);
+                                            TestDistortionCorrection((int)screenWidth, (int)screenHeight, 0, 0, (screenWidth - (screenWidth * calibrationMargin)), (int)warpedY, ActiveRightK, ref oriX, ref oriY);
                                             offsetXPoint4Min = oriX - offsetXPoint4;
                                             CorrectXPoint = offsetXPoint4Min + ((offsetXPoint4Max - offsetXPoint4Min) / (screenWidth * calibrationMargin) * (warpedX - (screenWidth - (screenWidth * calibrationMargin))));
                                             warpedX = CorrectXPoint;

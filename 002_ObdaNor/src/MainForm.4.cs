@@ -58,13 +58,12 @@ namespace ObdaNor
 
 
         /// <summary>
-        /// The checkbox's new state picks the action. The existence check uses the current working
-        /// directory, but the registered path is Application.ExecutablePath.
+        /// The checkbox's new state picks the action. The existence check and the registered value
+        /// both use Application.ExecutablePath.
         /// </summary>
         private void StartUp_Click(object sender, EventArgs e)
         {
-            string path = Directory.GetCurrentDirectory();
-            path += "\\ObdaNor.exe";
+            string path = Application.ExecutablePath;
             Boolean IsExist = File.Exists(path);
             if (IsExist == false)
             {
@@ -96,7 +95,7 @@ namespace ObdaNor
                 }
                 StartUp.Checked = false;
             }
-
+            R_run.Close();
         }
         #region Preview
         private void ExecuteLightPenIII_Click(object sender, EventArgs e)
@@ -823,6 +822,7 @@ namespace ObdaNor
         {
             numeric_exposure.Value = tempPreviewExposureValue;
             b_IsPreviewOn = false;
+            notifyIcon1.ContextMenuStrip.Enabled = true;
 
             imagetimer.Enabled = false;
             imagetimer.Stop();
@@ -835,7 +835,8 @@ namespace ObdaNor
         /// <summary>
         /// Reads 64-byte reports until 80 of them have ID 4 and drops reports with any other ID
         /// without counting them. Each counted report carries 60 grey levels in bytes 1..60, so 80
-        /// × 60 = 4800 samples fill an 80 × 60 image.
+        /// × 60 = 4800 samples fill an 80 × 60 image. A failed read ends it and the picture stays as
+        /// it was.
         /// </summary>
         private void LoadShrunkImage()
         {
@@ -856,8 +857,11 @@ namespace ObdaNor
             mmm = 0;
             while (mmm < 80)
             {
-                Win32Api.ReadFile(OpenHIDHandle, HIDDataBuffer, 64, out bRet, ref ReadHIDOverlap);
-
+                if (!Win32Api.ReadFile(OpenHIDHandle, HIDDataBuffer, 64, out bRet, ref ReadHIDOverlap))
+                {
+                    bmp.Dispose();
+                    return;
+                }
 
                 if (HIDDataBuffer[0] == 4)
                 {
@@ -887,9 +891,14 @@ namespace ObdaNor
             }
             bmp.RotateFlip(RotateFlipType.Rotate180FlipX); //window Mirror
 
+            Image previousImage = previewDialog.pictureBox1.Image;
             previewDialog.pictureBox1.Image = bmp;
 
             previewDialog.pictureBox1.Refresh();
+            if (previousImage != null)
+            {
+                previousImage.Dispose();
+            }
                         
         }
 
@@ -996,6 +1005,7 @@ namespace ObdaNor
             Pen p = new Pen(Color.White, 2);
             Rectangle InterfereArea = new Rectangle(0, 0, (int)screenWidth, (int)screenHeight);
             g.DrawRectangle(p, InterfereArea);
+            p.Dispose();
         }
 
         /// <summary>

@@ -459,6 +459,7 @@ namespace ObdaNor
             {
                 for (int x = 1; x <= result.Width; x = x + starNums)
                 {
+                    whiteDot = blackDot = 0;
                     for (int new_y = y - 1; new_y <= y + starNums && new_y < result.Height; new_y++)
                     {
                         for (int new_x = x - 1; new_x < x + starNums && new_x < result.Width; new_x++)
@@ -477,7 +478,6 @@ namespace ObdaNor
                     // test keeps it from dividing by zero.
                     if (whiteDot != 0 && (blackDot / whiteDot) > starSize) //星點去除
                     {
-                        whiteDot = blackDot = 0;
                         for (int new_y = y - 1; new_y <= y + starNums && new_y < result.Height; new_y++)
                         {
                             for (int new_x = x - 1; new_x < x + starNums && new_x < result.Width; new_x++)
@@ -892,10 +892,13 @@ namespace ObdaNor
                     XlistPoint = 0;
                     XlistNum = 0;
                     // Blocks until 80 reports starting with 0x04 arrive; any other report is
-                    // skipped without counting.
+                    // skipped without counting, and a failed read ends the scan.
                     while (XlistNum < 80)
                     {
-                        Win32Api.ReadFile(OpenHIDHandle, recv, 64, out result, ref ol);
+                        if (!Win32Api.ReadFile(OpenHIDHandle, recv, 64, out result, ref ol))
+                        {
+                            return;
+                        }
                         if (recv[0] == 0x04)
                         {
                             XlistNum += 1;
@@ -914,6 +917,7 @@ namespace ObdaNor
                     }
                 }
             }
+            yourBitmap.Dispose();
         }
         #endregion
     }

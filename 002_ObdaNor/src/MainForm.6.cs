@@ -23,6 +23,7 @@ namespace ObdaNor
 			Bitmap bitmap = new Bitmap(640, 480, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 			Graphics graphics = Graphics.FromImage(bitmap);
 			graphics.Clear(Color.Black);
+			graphics.Dispose();
 			Win32Api.OVERLAPPED lpOverlapped = default(Win32Api.OVERLAPPED);
 			lpOverlapped.Offset = 0;
 			lpOverlapped.OffsetHigh = 0;
@@ -54,10 +55,14 @@ namespace ObdaNor
 					row = 0;
 					// Only reports whose first byte is 4 count toward the 80 packets; any others
 					// are read and dropped. 80 packets of 60 pixels give 4800 pixels, exactly one
-					// 80x60 tile.
+					// 80x60 tile. A failed read ends the scan.
 					for (packetCount = 0; packetCount < 80;)
 					{
-						Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref lpOverlapped);
+						if (!Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref lpOverlapped))
+						{
+							bitmap.Dispose();
+							return;
+						}
 						if (response[0] == 4)
 						{
 							packetCount++;
@@ -77,9 +82,15 @@ namespace ObdaNor
 						}
 					}
 					// The image is reassigned and refreshed after every tile, so the preview fills
-					// in as tiles arrive.
+					// in as tiles arrive. Each call makes a new image, and the one it replaces is
+					// disposed.
+					Image previousImage = fullpreviewDialog.pictureBox1.Image;
 					fullpreviewDialog.pictureBox1.Image = bitmap;
 					fullpreviewDialog.pictureBox1.Refresh();
+					if (previousImage != null)
+					{
+						previousImage.Dispose();
+					}
 				}
 			}
 		}
@@ -122,7 +133,10 @@ namespace ObdaNor
 					row = 0;
 					for (packetCount = 0; packetCount < 80;)
 					{
-						Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref lpOverlapped);
+						if (!Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref lpOverlapped))
+						{
+							return;
+						}
 						if (response[0] == 4)
 						{
 							packetCount++;
@@ -238,7 +252,9 @@ namespace ObdaNor
 				{
 					graphics2.DrawLine(pen2, new Point(0, i), new Point(640, i));
 				}
-				fullpreviewDialog.pictureBox1.Image.Save(saveFileDialog1.FileName);
+				// The format follows the chosen filter: PNG, BMP, GIF or JPG.
+				System.Drawing.Imaging.ImageFormat[] formats = { System.Drawing.Imaging.ImageFormat.Png, System.Drawing.Imaging.ImageFormat.Bmp, System.Drawing.Imaging.ImageFormat.Gif, System.Drawing.Imaging.ImageFormat.Jpeg };
+				fullpreviewDialog.pictureBox1.Image.Save(saveFileDialog1.FileName, formats[saveFileDialog1.FilterIndex - 1]);
 			}
 		}
 

@@ -110,7 +110,7 @@ namespace ObdaNor
                         {
                             // A failed read is treated as a lost device. The reader thread is
                             // stopped, and unless a "USB Info." window already exists, the user is
-                            // told and the program restarts itself.
+                            // told and the program restarts itself. Otherwise the capture ends here.
                             if (Read_Write_Thread.IsAlive) { Read_Write_Thread.Abort(); }
                             IntPtr windowsHWND = FindWindow(null, "USB Info.");
                             if (windowsHWND == IntPtr.Zero && (b_IsDeviceOn == true))
@@ -130,6 +130,7 @@ namespace ObdaNor
                                     _currProcess.Kill();
                                 }
                             } 
+                            return;
                         }
                     }
                 }

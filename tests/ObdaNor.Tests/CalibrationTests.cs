@@ -138,6 +138,26 @@ namespace ObdaNor.Tests
         }
 
         [Fact]
+        public void StarRemovalJudgesEachTileOnItsOwn()
+        {
+            using (Rig rig = new Rig(flash: StartTests.Calibrated))
+            {
+                Bitmap image = new Bitmap(160, 120);
+                using (Graphics g = Graphics.FromImage(image))
+                {
+                    g.Clear(Color.Black);
+                    g.FillRectangle(Brushes.White, 42, 42, 40, 40);
+                }
+                rig.Set("result", image);
+                rig.Call("eatSuperStar");
+                // The spot's left edge fills three of the five columns of its tiles: kept, however
+                // dark the tiles before them.
+                Bitmap result = rig.Get<Bitmap>("result");
+                Assert.All(Enumerable.Range(42, 40), y => Assert.Equal(255, result.GetPixel(42, y).R));
+            }
+        }
+
+        [Fact]
         public void DeviceCalibrationTapsThenAutoCalibratesAndShowsTheOffsets()
         {
             using (Rig rig = WithFrames(true))

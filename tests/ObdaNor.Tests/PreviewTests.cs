@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -42,6 +43,34 @@ namespace ObdaNor.Tests
                 Assert.True(preview.IsDisposed);
                 Assert.Equal("WriteFile mode=32", rig.Log("WriteFile mode=").Last());
                 Assert.True(rig.Get<NotifyIcon>("notifyIcon1").ContextMenuStrip.Enabled);
+                // Closed by its close box instead, the preview gives the tray menu back too.
+                rig.Menu("Menu_Preview").PerformClick();
+                rig.Get<PreviewForm>("previewDialog").Close();
+                Assert.True(rig.Get<NotifyIcon>("notifyIcon1").ContextMenuStrip.Enabled);
+            }
+        }
+
+        [Fact]
+        public void ScansEndWhenTheDeviceStopsAnswering()
+        {
+            // The "USB Info." window is open already, so a failed capture asks for no restart.
+            using (Rig rig = new Rig(windows: "USB Info.", flash: StartTests.Calibrated))
+            {
+                rig.Menu("Menu_Preview").PerformClick();
+                rig.Get<Button>("button1").PerformClick();
+                Environment.SetEnvironmentVariable("STUB_NODEVICE", "1");
+                // The preview's tick, the tooling's scans and the auto calibration's capture.
+                foreach (string scan in new[] { "LoadShrunkImage", "PreLoadPreviewFullShrunkImage", "LoadPreviewFullShrunkImage", "LoadQuickPreviewFullShrunkImage", "LoadFullShrunkImage2" })
+                {
+                    Thread worker = new Thread(() => rig.Call(scan)) { IsBackground = true };
+                    worker.Start();
+                    bool ended = worker.Join(5000);
+                    if (!ended)
+                    {
+                        worker.Abort();
+                    }
+                    Assert.True(ended, scan + " never ends");
+                }
             }
         }
 

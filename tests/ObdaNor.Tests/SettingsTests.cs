@@ -46,13 +46,17 @@ namespace ObdaNor.Tests
             const string Run = @"Software\Microsoft\Windows\CurrentVersion\Run";
             Registry.CurrentUser.CreateSubKey(Run).Close();
             string folder = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(MainForm).Assembly.Location));
+            // Started from a shortcut: the working folder is not the program's.
+            Directory.SetCurrentDirectory(Path.GetTempPath());
             try
             {
                 using (Rig rig = new Rig(flash: StartTests.Calibrated))
                 {
                     CheckBox startUp = rig.Get<CheckBox>("StartUp");
+                    List<string> texts = new List<string>();
+                    rig.AnswerMessage(DialogResult.OK, texts);
                     Click(startUp);
+                    Assert.Empty(texts);
                     using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Run))
                     {
                         Assert.Equal(Application.ExecutablePath, key.GetValue("ObdaNor"));

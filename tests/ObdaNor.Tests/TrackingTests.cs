@@ -69,6 +69,32 @@ namespace ObdaNor.Tests
         }
 
         [Fact]
+        public void CeilingMountedMouseOutputTakesEachSidesCorrectionLikeTouchOutput()
+        {
+            using (Rig rig = Started())
+            {
+                float width = Screen.PrimaryScreen.Bounds.Width;
+                rig.Set("frontceilingflag", true);
+                rig.Set("WHRation", 2.5f);
+                rig.Set("ActiveLeftK", 60);
+                rig.Set("ActiveRightK", -60);
+                // Camera (860, 650) lies in the left upper band, (1720, 630) in the right one.
+                foreach (string spot in new[] { "860 650", "1720 630" })
+                {
+                    rig.Menu("touchDeviceToolStripMenuItem").PerformClick();
+                    int reports = rig.Log("WriteFile report=").Length;
+                    rig.Stroke(spot, "up");
+                    byte[] touch = rig.Log("WriteFile report=").Skip(reports).Select(Report).First();
+                    rig.Menu("mouseModeToolStripMenuItem").PerformClick();
+                    int inputs = rig.Log("SendInput").Length;
+                    rig.Stroke(spot, "up");
+                    int[] mouse = Input(rig.Log("SendInput").Skip(inputs).First());
+                    Assert.Equal((touch[6] | touch[7] << 8) * width / 32768f, mouse[1] * width / 65535f, 0);
+                }
+            }
+        }
+
+        [Fact]
         public void TouchModeWritesTouchReportsForOneAndTwoPens()
         {
             using (Rig rig = Started())
