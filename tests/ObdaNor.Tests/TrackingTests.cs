@@ -89,7 +89,8 @@ namespace ObdaNor.Tests
                     int inputs = rig.Log("SendInput").Length;
                     rig.Stroke(spot, "up");
                     int[] mouse = Input(rig.Log("SendInput").Skip(inputs).First());
-                    Assert.Equal((touch[6] | touch[7] << 8) * width / 32768f, mouse[1] * width / 65535f, 0);
+                    float touchX = (touch[6] | touch[7] << 8) * width / 32768f;
+                    Assert.InRange(mouse[1] * width / 65535f, touchX - 1, touchX + 1);
                 }
             }
         }
