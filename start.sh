@@ -6,8 +6,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 bash install-deps.sh
 make -s -C stubs
-dotnet build 002_ObdaNor/ObdaNor.csproj -c Release -nologo -v quiet -clp:ErrorsOnly
-out=002_ObdaNor/bin/Release/net48
+dotnet build ObdaNor/ObdaNor.csproj -c Release -nologo -v quiet -clp:ErrorsOnly
+out=ObdaNor/bin/Release/net48
 cp stubs/libwin32stub.so stubs/ObdaNor.exe.config "$out/"
 # The per-user Run key that Windows always has, for the StartUp box.
 mkdir -p "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run"
