@@ -11,18 +11,18 @@ namespace ObdaNor
 		{
 			if (ModuleCalibration)
 			{
-				// Edge lengths between corners: num is 2-3, num2 is 2-0 and num3 is 0-1. WHRation
-				// is edge 2-3 over edge 2-0.
-				double num = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[3], 2.0) + Math.Pow(srcY[2] - srcY[3], 2.0));
-				double num2 = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[0], 2.0) + Math.Pow(srcY[2] - srcY[0], 2.0));
-				double num3 = Math.Sqrt(Math.Pow(SourcePointX[0] - SourcePointX[1], 2.0) + Math.Pow(srcY[0] - srcY[1], 2.0));
-				WHRation = (float)(num / num2);
-				// Trapezoid area with num2 as the height. For edges of 250 and 250 and a height of
+				// Edge lengths between corners: width is 2-3, height is 2-0 and upWidth is 0-1.
+				// WHRation is width over height.
+				double width = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[3], 2.0) + Math.Pow(srcY[2] - srcY[3], 2.0));
+				double height = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[0], 2.0) + Math.Pow(srcY[2] - srcY[0], 2.0));
+				double upWidth = Math.Sqrt(Math.Pow(SourcePointX[0] - SourcePointX[1], 2.0) + Math.Pow(srcY[0] - srcY[1], 2.0));
+				WHRation = (float)(width / height);
+				// Trapezoid area of the two widths and the height. For edges of 250 and 250 and a height of
 				// 100, the ratio is 2.5 and the area is (250+250)*100/2 = 25000.
-				double num4 = (num3 + num) * num2 / 2.0;
+				double areaCheck = (upWidth + width) * height / 2.0;
 				// Only ratios of at least 2.3, or from 1.4 up to below 2.0, take this branch.
 				// Ratios under 1.4 or from 2.0 up to below 2.3 take the else branch.
-				if (((double)WHRation >= 2.3 && (double)WHRation >= 2.0) || (((double)WHRation >= 1.4 && (double)WHRation < 2.0) ? true : false))
+				if ((WHRation >= 2.3 && WHRation >= 2.0) || (WHRation >= 1.4 && WHRation < 2.0))
 				{
 					if (!frontceilingflag)
 					{
@@ -47,7 +47,7 @@ namespace ObdaNor
 						srcYoffset[3] = (int)(srcY[3] - srcYdefault[0]);
 					}
 					// The area alone decides the stored ratio, and the measured value is dropped.
-					if (num4 <= AreaCheckMax)
+					if (areaCheck <= AreaCheckMax)
 					{
 						WHRation = 1f;
 					}
@@ -116,15 +116,15 @@ namespace ObdaNor
 			}
 			else
 			{
-				double num5 = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[3], 2.0) + Math.Pow(srcY[2] - srcY[3], 2.0));
-				double num6 = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[0], 2.0) + Math.Pow(srcY[2] - srcY[0], 2.0));
-				double num7 = Math.Sqrt(Math.Pow(SourcePointX[0] - SourcePointX[1], 2.0) + Math.Pow(srcY[0] - srcY[1], 2.0));
-				WHRation = (float)(num5 / num6);
-				double num8 = (num7 + num5) * num6 / 2.0;
-				if (((double)WHRation >= 2.3 && (double)WHRation >= 2.0) || (((double)WHRation >= 1.4 && (double)WHRation < 2.0) ? true : false))
+				double width = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[3], 2.0) + Math.Pow(srcY[2] - srcY[3], 2.0));
+				double height = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[0], 2.0) + Math.Pow(srcY[2] - srcY[0], 2.0));
+				double upWidth = Math.Sqrt(Math.Pow(SourcePointX[0] - SourcePointX[1], 2.0) + Math.Pow(srcY[0] - srcY[1], 2.0));
+				WHRation = (float)(width / height);
+				double areaCheck = (upWidth + width) * height / 2.0;
+				if ((WHRation >= 2.3 && WHRation >= 2.0) || (WHRation >= 1.4 && WHRation < 2.0))
 				{
 					WHRation = 2.5f;
-					if (num8 <= AreaCheckMax)
+					if (areaCheck <= AreaCheckMax)
 					{
 						WHRation = 1f;
 						AutoK2 = -2;
@@ -148,14 +148,14 @@ namespace ObdaNor
 		/// </summary>
 		public bool DetectDot()
 		{
-			Win32Api.OVERLAPPED lpOverlapped = default(Win32Api.OVERLAPPED);
-			lpOverlapped.Offset = 0u;
-			lpOverlapped.OffsetHigh = 0u;
-			byte[] array = new byte[(int)OpenCapabilities.InputReportByteLength];
-			Win32Api.ReadFile(OpenHIDHandle, array, OpenCapabilities.InputReportByteLength, out int _, ref lpOverlapped);
-			if (array[0] == 1)
+			Win32Api.OVERLAPPED overlapped = default(Win32Api.OVERLAPPED);
+			overlapped.Offset = 0u;
+			overlapped.OffsetHigh = 0u;
+			byte[] report = new byte[OpenCapabilities.InputReportByteLength];
+			Win32Api.ReadFile(OpenHIDHandle, report, OpenCapabilities.InputReportByteLength, out int _, ref overlapped);
+			if (report[0] == 1)
 			{
-				if (array[2] > 0)
+				if (report[2] > 0)
 				{
 					return false;
 				}
@@ -169,43 +169,43 @@ namespace ObdaNor
 		/// </summary>
 		public bool ModeSwitch(int mode)
 		{
-			uint lpNumberOfBytesWritten = 0u;
-			byte[] array = new byte[64];
-			array[0] = 4;
+			uint bytesWritten = 0u;
+			byte[] report = new byte[64];
+			report[0] = 4;
 			switch (mode)
 			{
 			case 1:
-				array[1] = 32;
+				report[1] = 32;
 				break;
 			case 2:
-				array[1] = 1;
+				report[1] = 1;
 				break;
 			case 3:
-				array[1] = 3;
+				report[1] = 3;
 				break;
 			case 4:
-				array[1] = 36;
+				report[1] = 36;
 				break;
 			}
-			array[2] = (byte)((int)numeric_threshold.Value & 255);
+			report[2] = (byte)((int)numeric_threshold.Value & 255);
 			// The threshold is split into its low 8 bits and bits 8 to 9, so only 10 bits are
 			// sent. For 700, byte 2 is 188 and byte 3 is 2.
-			array[3] = (byte)(((int)numeric_threshold.Value & 768) >> 8);
-			array[4] = 2;
+			report[3] = (byte)(((int)numeric_threshold.Value & 768) >> 8);
+			report[4] = 2;
 			// Only the low 8 bits of the exposure are sent.
-			array[5] = (byte)((int)numeric_exposure.Value & 255);
-			return Win32Api.WriteFile(OpenHIDHandle, array, 64, out lpNumberOfBytesWritten, IntPtr.Zero);
+			report[5] = (byte)((int)numeric_exposure.Value & 255);
+			return Win32Api.WriteFile(OpenHIDHandle, report, 64, out bytesWritten, IntPtr.Zero);
 		}
 
 		private void btn_update_Click()
 		{
 			if (!b_IsPreviewOn)
 			{
-				ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472u, 3u, blockingFlag: false, mouseMove: false, 2);
+				ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, blockingFlag: false, mouseMove: false, 2);
 				ModeSwitch(1);
 				return;
 			}
-			ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472u, 3u, blockingFlag: false, mouseMove: false, 2);
+			ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, blockingFlag: false, mouseMove: false, 2);
 			ModeSwitch(2);
 		}
 
@@ -214,30 +214,30 @@ namespace ObdaNor
 			if (cursorControl && buttonDown)
 			{
 				Form form = new Form();
-				form.BackColor = (form.TransparencyKey = Color.FromName("Control"));
+				form.BackColor = form.TransparencyKey = Color.FromName("Control");
 				form.FormBorderStyle = FormBorderStyle.None;
-				form.Width = (form.Height = 1);
+				form.Width = form.Height = 1;
 				form.TopMost = true;
 				form.Show();
 				form.Dispose();
 				// Flags 8 and 16 are right-button down and up. With zero dx and dy and no move
 				// flag, the click lands at the current cursor.
-				INPUT[] array = new INPUT[2];
-				array[0].type = 0;
-				array[0].mi.dx = 0;
-				array[0].mi.dy = 0;
-				array[0].mi.mouseData = 0u;
-				array[0].mi.dwFlags = 8u;
-				array[0].mi.time = 0u;
-				array[0].mi.dwExtraInfo = (IntPtr)0;
-				array[1].type = 0;
-				array[1].mi.dx = 0;
-				array[1].mi.dy = 0;
-				array[1].mi.mouseData = 0u;
-				array[1].mi.dwFlags = 16u;
-				array[1].mi.time = 0u;
-				array[1].mi.dwExtraInfo = (IntPtr)0;
-				Win32Api.SendInput(2u, array, Marshal.SizeOf(array[0]));
+				INPUT[] inputs = new INPUT[2];
+				inputs[0].type = INPUT_MOUSE;
+				inputs[0].mi.dx = 0;
+				inputs[0].mi.dy = 0;
+				inputs[0].mi.mouseData = 0u;
+				inputs[0].mi.dwFlags = 8u;
+				inputs[0].mi.time = 0u;
+				inputs[0].mi.dwExtraInfo = IntPtr.Zero;
+				inputs[1].type = INPUT_MOUSE;
+				inputs[1].mi.dx = 0;
+				inputs[1].mi.dy = 0;
+				inputs[1].mi.mouseData = 0u;
+				inputs[1].mi.dwFlags = 16u;
+				inputs[1].mi.time = 0u;
+				inputs[1].mi.dwExtraInfo = IntPtr.Zero;
+				Win32Api.SendInput(2u, inputs, Marshal.SizeOf(inputs[0]));
 				RKeyFlag = true;
 				// Clearing buttonDown makes one held press give only one right-click.
 				buttonDown = false;
@@ -249,29 +249,29 @@ namespace ObdaNor
 			// Sent as text "1,x,y". cbData counts characters without a terminator, which equals
 			// the ANSI byte count for digits, commas and minus signs.
 			string s = "1," + Newpoint.X + "," + Newpoint.Y;
-			IntPtr intPtr = Marshal.StringToHGlobalAnsi(s);
-			IntPtr intPtr2 = FindWindow(null, "Dual Pen White Board");
-			COPYDATASTRUCT cOPYDATASTRUCT = default(COPYDATASTRUCT);
-			cOPYDATASTRUCT.dwData = IntPtr.Zero;
-			cOPYDATASTRUCT.cbData = s.Length;
-			cOPYDATASTRUCT.lpData = intPtr;
+			IntPtr text = Marshal.StringToHGlobalAnsi(s);
+			IntPtr whiteBoard = FindWindow(null, "Dual Pen White Board");
+			COPYDATASTRUCT copyData = default(COPYDATASTRUCT);
+			copyData.dwData = IntPtr.Zero;
+			copyData.cbData = s.Length;
+			copyData.lpData = text;
 			// 74 is WM_COPYDATA. SendMessage returns only after the receiver handles it, so the
 			// buffer is freed only after that.
-			Win32Api.SendMessage(intPtr2, 74u, 0u, ref cOPYDATASTRUCT);
-			Marshal.FreeHGlobal(intPtr);
+			Win32Api.SendMessage(whiteBoard, 74u, 0u, ref copyData);
+			Marshal.FreeHGlobal(text);
 		}
 
 		public void SendDualLightPoint(Point Newpoint, Point Newpoint2)
 		{
 			string s = "2," + Newpoint.X + "," + Newpoint.Y + "," + Newpoint2.X + "," + Newpoint2.Y;
-			IntPtr intPtr = Marshal.StringToHGlobalAnsi(s);
-			IntPtr intPtr2 = FindWindow(null, "Dual Pen White Board");
-			COPYDATASTRUCT cOPYDATASTRUCT = default(COPYDATASTRUCT);
-			cOPYDATASTRUCT.dwData = IntPtr.Zero;
-			cOPYDATASTRUCT.cbData = s.Length;
-			cOPYDATASTRUCT.lpData = intPtr;
-			Win32Api.SendMessage(intPtr2, 74u, 0u, ref cOPYDATASTRUCT);
-			Marshal.FreeHGlobal(intPtr);
+			IntPtr text = Marshal.StringToHGlobalAnsi(s);
+			IntPtr whiteBoard = FindWindow(null, "Dual Pen White Board");
+			COPYDATASTRUCT copyData = default(COPYDATASTRUCT);
+			copyData.dwData = IntPtr.Zero;
+			copyData.cbData = s.Length;
+			copyData.lpData = text;
+			Win32Api.SendMessage(whiteBoard, 74u, 0u, ref copyData);
+			Marshal.FreeHGlobal(text);
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Management;
 using System.Windows.Forms;
 
@@ -24,9 +25,9 @@ namespace ObdaNor
 			Graphics graphics = Graphics.FromImage(bitmap);
 			graphics.Clear(Color.Black);
 			graphics.Dispose();
-			Win32Api.OVERLAPPED lpOverlapped = default(Win32Api.OVERLAPPED);
-			lpOverlapped.Offset = 0;
-			lpOverlapped.OffsetHigh = 0;
+			Win32Api.OVERLAPPED overlapped = default(Win32Api.OVERLAPPED);
+			overlapped.Offset = 0;
+			overlapped.OffsetHigh = 0;
 			// LastPenX and LastPenY are fields, not locals. Here the loops leave them at 320 and
 			// 180.
 			for (LastPenY = 120; LastPenY < 180; LastPenY += 60)
@@ -34,18 +35,18 @@ namespace ObdaNor
 				for (LastPenX = 240; LastPenX < 320; LastPenX += 80)
 				{
 					request[0] = 4;
-					request[1] = (shutteropen ? ((byte)7) : ((byte)3));
+					request[1] = (byte)(shutteropen ? 7 : 3);
 					request[2] = byte.MaxValue;
 					request[3] = 3;
-					request[4] = (byte)(fullpreviewDialog.AEcheckBox.Checked ? 1u : 2u);
+					request[4] = (byte)(fullpreviewDialog.AEcheckBox.Checked ? 1 : 2);
 					request[5] = (byte)(decimal.ToInt32(numeric_exposure.Value) & 0xFF);
 					request[6] = 0;
 					// The tile origin is sent as (coordinate - 4) >> 2, keeping the low byte. For
 					// example, X=80 gives 19, and X=0 gives -1, which becomes 255.
-					request[7] = (byte)(decimal.ToInt32((decimal)(LastPenX - 4 >> 2)) & 0xFF);
+					request[7] = (byte)((LastPenX - 4 >> 2) & 0xFF);
 					// Y uses the same formula masked to 7 bits, with bit 7 always set. For
 					// example, Y=60 gives 14 | 0x80 = 0x8E, and Y=0 gives 0xFF.
-					request[8] = (byte)(decimal.ToInt32((decimal)(LastPenY - 4 >> 2 & 0x7F)) | 0x80);
+					request[8] = (byte)((LastPenY - 4 >> 2 & 0x7F) | 0x80);
 					for (column = 9; column < 64; column++)
 					{
 						request[column] = 0;
@@ -58,7 +59,7 @@ namespace ObdaNor
 					// 80x60 tile. A failed read ends the scan.
 					for (packetCount = 0; packetCount < 80;)
 					{
-						if (!Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref lpOverlapped))
+						if (!Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref overlapped))
 						{
 							bitmap.Dispose();
 							return;
@@ -106,9 +107,9 @@ namespace ObdaNor
 			int packetCount = 0;
 			int pixelIndex = 0;
 			Bitmap bitmap = new Bitmap(640, 480, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-			Win32Api.OVERLAPPED lpOverlapped = default(Win32Api.OVERLAPPED);
-			lpOverlapped.Offset = 0;
-			lpOverlapped.OffsetHigh = 0;
+			Win32Api.OVERLAPPED overlapped = default(Win32Api.OVERLAPPED);
+			overlapped.Offset = 0;
+			overlapped.OffsetHigh = 0;
 			// The 640x480 frame is read as 8 x 8 tiles of 80x60. The loops leave LastPenX at 640
 			// and LastPenY at 480.
 			for (LastPenY = 0; LastPenY < 480; LastPenY += 60)
@@ -116,14 +117,14 @@ namespace ObdaNor
 				for (LastPenX = 0; LastPenX < 640; LastPenX += 80)
 				{
 					request[0] = 4;
-					request[1] = (shutteropen ? ((byte)7) : ((byte)3));
+					request[1] = (byte)(shutteropen ? 7 : 3);
 					request[2] = byte.MaxValue;
 					request[3] = 3;
-					request[4] = (byte)(fullpreviewDialog.AEcheckBox.Checked ? 1u : 2u);
+					request[4] = (byte)(fullpreviewDialog.AEcheckBox.Checked ? 1 : 2);
 					request[5] = (byte)(decimal.ToInt32(numeric_exposure.Value) & 0xFF);
 					request[6] = 0;
-					request[7] = (byte)(decimal.ToInt32((decimal)(LastPenX - 4 >> 2)) & 0xFF);
-					request[8] = (byte)(decimal.ToInt32((decimal)(LastPenY - 4 >> 2 & 0x7F)) | 0x80);
+					request[7] = (byte)((LastPenX - 4 >> 2) & 0xFF);
+					request[8] = (byte)((LastPenY - 4 >> 2 & 0x7F) | 0x80);
 					for (column = 9; column < 64; column++)
 					{
 						request[column] = 0;
@@ -133,7 +134,7 @@ namespace ObdaNor
 					row = 0;
 					for (packetCount = 0; packetCount < 80;)
 					{
-						if (!Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref lpOverlapped))
+						if (!Win32Api.ReadFile(OpenHIDHandle, response, 64, out bytesRead, ref overlapped))
 						{
 							return;
 						}
@@ -159,7 +160,7 @@ namespace ObdaNor
 			}
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void button1_Click(object sender, EventArgs e)
 		{
 			notifyIcon1.ContextMenuStrip.Enabled = false;
 			// The exposure is saved here so that OK can restore it after preview adjustments.
@@ -177,11 +178,11 @@ namespace ObdaNor
 			fullpreviewDialog.Show();
 		}
 
-		private void Scantimer_Tick(object sender, System.EventArgs e)
+		private void Scantimer_Tick(object sender, EventArgs e)
 		{
 			if (fullpreviewDialog.QuickScancheckBox.Checked)
 			{
-				ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472u, 3u, false, false, 2);
+				ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, false, false, 2);
 				LoadQuickPreviewFullShrunkImage();
 				// The timer keeps restarting only while quick scan is checked. Unchecking it stops
 				// the timer on the next tick.
@@ -193,32 +194,32 @@ namespace ObdaNor
 			}
 		}
 
-		private void Fullpreviewform_btn_OK_Click(object sender, System.EventArgs e)
+		private void Fullpreviewform_btn_OK_Click(object sender, EventArgs e)
 		{
 			shutteropen = false;
 			b_IsPreviewOn = false;
 			numeric_exposure.Value = tempPreviewExposureValue;
-			ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472u, 3u, false, false, 2);
+			ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, false, false, 2);
 			ModeSwitch(1);
 			fullpreviewDialog.Close();
 			StartHID();
 		}
 
-		private void Fullpreviewform_btn_OpenShutter_Click(object sender, System.EventArgs e)
+		private void Fullpreviewform_btn_OpenShutter_Click(object sender, EventArgs e)
 		{
 			IRopen();
 		}
 
-		private void Fullpreviewform_btn_CloseShutter_Click(object sender, System.EventArgs e)
+		private void Fullpreviewform_btn_CloseShutter_Click(object sender, EventArgs e)
 		{
 			IRClose();
 		}
 
-		private void Fullpreviewform_btn_ModuleCalibration_Click(object sender, System.EventArgs e)
+		private void Fullpreviewform_btn_ModuleCalibration_Click(object sender, EventArgs e)
 		{
 		}
 
-		private void Fullpreviewform_btn_Save_Click(object sender, System.EventArgs e)
+		private void Fullpreviewform_btn_Save_Click(object sender, EventArgs e)
 		{
 			DateTime now = DateTime.Now;
 			// The date parts are not zero-padded, so names can run together. For example,
@@ -253,36 +254,36 @@ namespace ObdaNor
 					graphics2.DrawLine(pen2, new Point(0, i), new Point(640, i));
 				}
 				// The format follows the chosen filter: PNG, BMP, GIF or JPG.
-				System.Drawing.Imaging.ImageFormat[] formats = { System.Drawing.Imaging.ImageFormat.Png, System.Drawing.Imaging.ImageFormat.Bmp, System.Drawing.Imaging.ImageFormat.Gif, System.Drawing.Imaging.ImageFormat.Jpeg };
+				ImageFormat[] formats = { ImageFormat.Png, ImageFormat.Bmp, ImageFormat.Gif, ImageFormat.Jpeg };
 				fullpreviewDialog.pictureBox1.Image.Save(saveFileDialog1.FileName, formats[saveFileDialog1.FilterIndex - 1]);
 			}
 		}
 
-		private void button2_Click(object sender, System.EventArgs e)
+		private void button2_Click(object sender, EventArgs e)
 		{
 			PreviewWindow_Click(null, null);
 		}
 
-		private void mouseModeToolStripMenuItem_Click(object sender, System.EventArgs e)
+		private void mouseModeToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			TouchDeviceFlag = false;
 			mouseModeToolStripMenuItem.Checked = true;
 			touchDeviceToolStripMenuItem.Checked = false;
 		}
 
-		private void touchDeviceToolStripMenuItem_Click(object sender, System.EventArgs e)
+		private void touchDeviceToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			TouchDeviceFlag = true;
 			mouseModeToolStripMenuItem.Checked = false;
 			touchDeviceToolStripMenuItem.Checked = true;
 		}
 
-		private void Menu_Tooling_Click(object sender, System.EventArgs e)
+		private void Menu_Tooling_Click(object sender, EventArgs e)
 		{
 			button1_Click(sender, e);
 		}
 
-		private void Menu_Module_Click(object sender, System.EventArgs e)
+		private void Menu_Module_Click(object sender, EventArgs e)
 		{
 		}
 
@@ -300,18 +301,18 @@ namespace ObdaNor
 			PreviewForm.Rsrcp3 = new Point(pts1[3].X / 8, pts1[3].Y / 8);
 		}
 
-		private void RangecheckBox_CheckedChanged(object sender, System.EventArgs e)
+		private void RangecheckBox_CheckedChanged(object sender, EventArgs e)
 		{
 			PreviewForm.Showflag = RangecheckBox.Checked;
 		}
 
-		private void deviceCalibrationToolStripMenuItem_Click(object sender, System.EventArgs e)
+		private void deviceCalibrationToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			ModuleCalibration = true;
 			Calibration_Click(sender, e);
 		}
 
-		private void button3_Click(object sender, System.EventArgs e)
+		private void button3_Click(object sender, EventArgs e)
 		{
 			ModuleCalibration = true;
 			Calibration_Click(sender, e);
