@@ -129,10 +129,10 @@ namespace ObdaNor
         private void Calibration_Click(object sender, EventArgs e)
         {
             IntPtr hwnd = Win32Api.FindWindow(null, "LightPenIII");
-            // 32790 is sent on entry. 32791 is sent on Escape and on a finish outside module
-            // calibration. If no window has this title, hwnd is zero and the message has no
+            // WM_HideToolBar is sent on entry. WM_ReStart is sent on Escape and on a finish outside
+            // module calibration. If no window has this title, hwnd is zero and the message has no
             // target.
-            Win32Api.SendMessage(hwnd, 32790, IntPtr.Zero, IntPtr.Zero);
+            Win32Api.SendMessage(hwnd, WM_HideToolBar, IntPtr.Zero, IntPtr.Zero);
                 #region 校正介面設定
                 // The cursor stays hidden until Escape, or until state 5 completes outside module
                 // calibration.
@@ -319,7 +319,7 @@ namespace ObdaNor
                     IntPtr hwnd = Win32Api.FindWindow(null, "LightPenIII");
                     if (ModuleCalibration == false)
                     {
-                        Win32Api.SendMessage(hwnd, 32791, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(hwnd, WM_ReStart, IntPtr.Zero, IntPtr.Zero);
                     }
                     // Passes the smaller camera X of the top-right (index 1) and bottom-left
                     // (index 2) taps.
@@ -567,7 +567,7 @@ namespace ObdaNor
             if ((Keys)e.KeyCode == Keys.Escape)
             {
                 IntPtr hwnd = Win32Api.FindWindow(null, "LightPenIII");
-                Win32Api.SendMessage(hwnd, 32791, IntPtr.Zero, IntPtr.Zero);
+                Win32Api.SendMessage(hwnd, WM_ReStart, IntPtr.Zero, IntPtr.Zero);
                 Cursor.Show();
                 CalibrationForm.Close();
                 CalibrationForm.Dispose();
@@ -676,7 +676,7 @@ namespace ObdaNor
             imagetimer.Enabled = false;
             imagetimer.Stop();
             System.Threading.Thread.Sleep(0);
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472, 3, false, false, 2);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 2);
             ModeSwitch(1);
             // Close raises FormClosed, so ListForHidDevice and ModeSwitch(1) run a second time in
             // previewDialog_FormClosed.
@@ -781,7 +781,7 @@ namespace ObdaNor
 
         void imagetimer_Tick(object sender, EventArgs e)
         {
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472, 3, false, false, 2);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 2);
             // When ModeSwitch(3) fails, the error box is skipped if a window titled "USB Info." is
             // already open. The application then restarts, with the current process killed right
             // after.
@@ -827,7 +827,7 @@ namespace ObdaNor
             imagetimer.Enabled = false;
             imagetimer.Stop();
             System.Threading.Thread.Sleep(0);
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472, 3, false, false, 2);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 2);
             ModeSwitch(1);
         }
 
@@ -927,7 +927,7 @@ namespace ObdaNor
             notifyIcon1.ContextMenuStrip.Enabled = true;
             imagetimer.Dispose();
             System.Threading.Thread.Sleep(0);
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 3221225472, 3, false, false, 2);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 2);
             ModeSwitch(1);
             previewDialog.Close();
         }

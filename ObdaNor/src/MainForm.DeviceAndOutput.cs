@@ -201,11 +201,11 @@ namespace ObdaNor
 		{
 			if (!b_IsPreviewOn)
 			{
-				ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, blockingFlag: false, mouseMove: false, 2);
+				ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, blockingFlag: false, mouseMove: false, 2);
 				ModeSwitch(1);
 				return;
 			}
-			ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, blockingFlag: false, mouseMove: false, 2);
+			ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, blockingFlag: false, mouseMove: false, 2);
 			ModeSwitch(2);
 		}
 

@@ -523,7 +523,7 @@ namespace ObdaNor
             shutteropen = false;
             IntoCalibration = false;
 
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 0xc0000000, 0x03, false, false, 0x02);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 0x02);
             
             ModeSwitch(1);
         }
@@ -531,7 +531,7 @@ namespace ObdaNor
         {
             shutteropen = true;
             IntoCalibration = true;
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 0xc0000000, 0x03, false, false, 0x02);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 0x02);
             ModeSwitch(4);
         }
         /// <summary>
@@ -822,13 +822,13 @@ namespace ObdaNor
             numeric_exposure.Value = tempPreviewExposureValue;
             b_IsPreviewOn = false;
             notifyIcon1.ContextMenuStrip.Enabled = true;
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 0xc0000000, 0x03, false, false, 0x02);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 0x02);
             ModeSwitch(1);
         }
 
         private void Fullpreviewform_btn_Fullpreview_Click(object sender, EventArgs e)
         {
-            ListForHidDevice(CompareDevice, DeviceType_List.Text, 0xc0000000, 0x03, false, false, 0x02);
+            ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 0x02);
             PreLoadPreviewFullShrunkImage();
             // Quick scan leaves further loading to Scantimer; otherwise a single load is made.
             if (fullpreviewDialog.QuickScancheckBox.Checked)

@@ -182,7 +182,7 @@ namespace ObdaNor
 		{
 			if (fullpreviewDialog.QuickScancheckBox.Checked)
 			{
-				ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, false, false, 2);
+				ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 2);
 				LoadQuickPreviewFullShrunkImage();
 				// The timer keeps restarting only while quick scan is checked. Unchecking it stops
 				// the timer on the next tick.
@@ -199,7 +199,7 @@ namespace ObdaNor
 			shutteropen = false;
 			b_IsPreviewOn = false;
 			numeric_exposure.Value = tempPreviewExposureValue;
-			ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_READ | GENERIC_WRITE, OPEN_EXISTING, false, false, 2);
+			ListForHidDevice(CompareDevice, DeviceType_List.Text, GENERIC_WRITE | GENERIC_READ, OPEN_EXISTING, false, false, 2);
 			ModeSwitch(1);
 			fullpreviewDialog.Close();
 			StartHID();
