@@ -674,10 +674,10 @@ namespace ObdaNor
                     Cursor.Hide();
                     // Sends WM_CLOSE to a top-level window titled exactly "LightPenIII".
                     // SendMessage waits until that window has handled it.
-                    IntPtr ip2 = Win32Api.FindWindow(null, "LightPenIII");
+                    IntPtr lightPenIIIHandle = Win32Api.FindWindow(null, "LightPenIII");
 
 
-                    Win32Api.SendMessage(ip2, (uint)Win32Api.WindowMsg.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    Win32Api.SendMessage(lightPenIIIHandle, (uint)Win32Api.WindowMsg.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 
                     // Started last, once the targets are on screen and the cursor hidden.
                     AutoCalibrationTimer.Start();
@@ -803,8 +803,8 @@ namespace ObdaNor
                     #endregion
 
                     Cursor.Hide();
-                    IntPtr ip2 = Win32Api.FindWindow(null, "LightPenIII");
-                    Win32Api.SendMessage(ip2, (uint)Win32Api.WindowMsg.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    IntPtr lightPenIIIHandle = Win32Api.FindWindow(null, "LightPenIII");
+                    Win32Api.SendMessage(lightPenIIIHandle, (uint)Win32Api.WindowMsg.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 
                     AutoCalibrationTimer.Start();
                 }

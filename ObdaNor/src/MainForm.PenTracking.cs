@@ -775,23 +775,17 @@ namespace ObdaNor
                                     penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
                                     penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
                                     penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
-                                    Stream inStrimg1 = new MemoryStream();
-                                    BinaryWriter hi1 = new BinaryWriter(inStrimg1);
-                                    // BitmapData is only a holder for two ints here. BitConverter
-                                    // uses the machine's byte order, which is low byte first on
-                                    // little-endian hardware. Hi1 therefore holds pixel X and Lo1
-                                    // pixel Y, each cut to its low 16 bits. Example: X 1500.6
-                                    // rounds to 1501 = 0x05DD, giving byte 10 = 0xDD and byte 11 =
-                                    // 0x05.
-                                    System.Drawing.Imaging.BitmapData InputBMD1 = new System.Drawing.Imaging.BitmapData();
-                                    InputBMD1.Width = Convert.ToInt32(warpedX);
-                                    InputBMD1.Height = Convert.ToInt32(warpedY);
-                                    byte[] Hi1 = BitConverter.GetBytes(InputBMD1.Width);
-                                    byte[] Lo1 = BitConverter.GetBytes(InputBMD1.Height);
-                                    penmountMonitor[10] = Hi1[0];
-                                    penmountMonitor[11] = Hi1[1];
-                                    penmountMonitor[12] = Lo1[0];
-                                    penmountMonitor[13] = Lo1[1];
+                                    // BitConverter uses the machine's byte order, which is low
+                                    // byte first on little-endian hardware. Bytes 10 and 11
+                                    // therefore hold pixel X and bytes 12 and 13 pixel Y, each cut
+                                    // to its low 16 bits. Example: X 1500.6 rounds to 1501 =
+                                    // 0x05DD, giving byte 10 = 0xDD and byte 11 = 0x05.
+                                    byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(warpedX));
+                                    byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(warpedY));
+                                    penmountMonitor[10] = xBytes[0];
+                                    penmountMonitor[11] = xBytes[1];
+                                    penmountMonitor[12] = yBytes[0];
+                                    penmountMonitor[13] = yBytes[1];
                                     penmountMonitor[16] = 1;
                                 }
                                 // Two-point down: contact 0 uses bytes 4 to 9. Contact 1 uses byte
@@ -966,17 +960,12 @@ namespace ObdaNor
                                                 penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
                                                 penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
                                                 penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
-                                                Stream inStrimg2 = new MemoryStream();
-                                                BinaryWriter hi2 = new BinaryWriter(inStrimg2);
-                                                System.Drawing.Imaging.BitmapData InputBMD2 = new System.Drawing.Imaging.BitmapData();
-                                                InputBMD2.Width = Convert.ToInt32(p1LastPoint.X);
-                                                InputBMD2.Height = Convert.ToInt32(p1LastPoint.Y);
-                                                byte[] Hi2 = BitConverter.GetBytes(InputBMD2.Width);
-                                                byte[] Lo2 = BitConverter.GetBytes(InputBMD2.Height);
-                                                penmountMonitor[10] = Hi2[0];
-                                                penmountMonitor[11] = Hi2[1];
-                                                penmountMonitor[12] = Lo2[0];
-                                                penmountMonitor[13] = Lo2[1];
+                                                byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(p1LastPoint.X));
+                                                byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(p1LastPoint.Y));
+                                                penmountMonitor[10] = xBytes[0];
+                                                penmountMonitor[11] = xBytes[1];
+                                                penmountMonitor[12] = yBytes[0];
+                                                penmountMonitor[13] = yBytes[1];
                                                 penmountMonitor[16] = 1;
 
                                                 if (!MouseorPoint)
@@ -993,17 +982,12 @@ namespace ObdaNor
                                                 penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
                                                 penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
                                                 penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
-                                                inStrimg2 = new MemoryStream();
-                                                hi2 = new BinaryWriter(inStrimg2);
-                                                InputBMD2 = new System.Drawing.Imaging.BitmapData();
-                                                InputBMD2.Width = Convert.ToInt32(warpedX);
-                                                InputBMD2.Height = Convert.ToInt32(warpedY);
-                                                Hi2 = BitConverter.GetBytes(InputBMD2.Width);
-                                                Lo2 = BitConverter.GetBytes(InputBMD2.Height);
-                                                penmountMonitor[10] = Hi2[0];
-                                                penmountMonitor[11] = Hi2[1];
-                                                penmountMonitor[12] = Lo2[0];
-                                                penmountMonitor[13] = Lo2[1];
+                                                xBytes = BitConverter.GetBytes(Convert.ToInt32(warpedX));
+                                                yBytes = BitConverter.GetBytes(Convert.ToInt32(warpedY));
+                                                penmountMonitor[10] = xBytes[0];
+                                                penmountMonitor[11] = xBytes[1];
+                                                penmountMonitor[12] = yBytes[0];
+                                                penmountMonitor[13] = yBytes[1];
                                                 penmountMonitor[16] = 1;
                                                 if (!MouseorPoint)
                                                 {
@@ -1024,17 +1008,12 @@ namespace ObdaNor
                                                 penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
                                                 penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
                                                 penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
-                                                Stream inStrimg2 = new MemoryStream();
-                                                BinaryWriter hi2 = new BinaryWriter(inStrimg2);
-                                                System.Drawing.Imaging.BitmapData InputBMD2 = new System.Drawing.Imaging.BitmapData();
-                                                InputBMD2.Width = Convert.ToInt32(p2LastPoint.X);
-                                                InputBMD2.Height = Convert.ToInt32(p2LastPoint.Y);
-                                                byte[] Hi2 = BitConverter.GetBytes(InputBMD2.Width);
-                                                byte[] Lo2 = BitConverter.GetBytes(InputBMD2.Height);
-                                                penmountMonitor[10] = Hi2[0];
-                                                penmountMonitor[11] = Hi2[1];
-                                                penmountMonitor[12] = Lo2[0];
-                                                penmountMonitor[13] = Lo2[1];
+                                                byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(p2LastPoint.X));
+                                                byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(p2LastPoint.Y));
+                                                penmountMonitor[10] = xBytes[0];
+                                                penmountMonitor[11] = xBytes[1];
+                                                penmountMonitor[12] = yBytes[0];
+                                                penmountMonitor[13] = yBytes[1];
                                                 penmountMonitor[16] = 1;
                                                 if (!MouseorPoint)
                                                 {
@@ -1050,17 +1029,12 @@ namespace ObdaNor
                                                 penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
                                                 penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
                                                 penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
-                                                inStrimg2 = new MemoryStream();
-                                                hi2 = new BinaryWriter(inStrimg2);
-                                                InputBMD2 = new System.Drawing.Imaging.BitmapData();
-                                                InputBMD2.Width = Convert.ToInt32(warpedX);
-                                                InputBMD2.Height = Convert.ToInt32(warpedY);
-                                                Hi2 = BitConverter.GetBytes(InputBMD2.Width);
-                                                Lo2 = BitConverter.GetBytes(InputBMD2.Height);
-                                                penmountMonitor[10] = Hi2[0];
-                                                penmountMonitor[11] = Hi2[1];
-                                                penmountMonitor[12] = Lo2[0];
-                                                penmountMonitor[13] = Lo2[1];
+                                                xBytes = BitConverter.GetBytes(Convert.ToInt32(warpedX));
+                                                yBytes = BitConverter.GetBytes(Convert.ToInt32(warpedY));
+                                                penmountMonitor[10] = xBytes[0];
+                                                penmountMonitor[11] = xBytes[1];
+                                                penmountMonitor[12] = yBytes[0];
+                                                penmountMonitor[13] = yBytes[1];
                                                 penmountMonitor[16] = 1;
                                                 if (!MouseorPoint)
                                                 {
@@ -1081,17 +1055,12 @@ namespace ObdaNor
                                         penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
                                         penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
                                         penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
-                                        Stream inStrimg3 = new MemoryStream();
-                                        BinaryWriter hi3 = new BinaryWriter(inStrimg3);
-                                        System.Drawing.Imaging.BitmapData InputBMD3 = new System.Drawing.Imaging.BitmapData();
-                                        InputBMD3.Width = Convert.ToInt32(warpedX);
-                                        InputBMD3.Height = Convert.ToInt32(warpedY);
-                                        byte[] Hi3 = BitConverter.GetBytes(InputBMD3.Width);
-                                        byte[] Lo3 = BitConverter.GetBytes(InputBMD3.Height);
-                                        penmountMonitor[10] = Hi3[0];
-                                        penmountMonitor[11] = Hi3[1];
-                                        penmountMonitor[12] = Lo3[0];
-                                        penmountMonitor[13] = Lo3[1];
+                                        byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(warpedX));
+                                        byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(warpedY));
+                                        penmountMonitor[10] = xBytes[0];
+                                        penmountMonitor[11] = xBytes[1];
+                                        penmountMonitor[12] = yBytes[0];
+                                        penmountMonitor[13] = yBytes[1];
                                         penmountMonitor[16] = 1;
                                     }
                                 }
@@ -1368,8 +1337,8 @@ namespace ObdaNor
 
                     // Both windows are looked up by title on every lift. A window that is not open
                     // yields a zero handle.
-                    IntPtr correctButtonHandle = Win32Api.FindWindow(null, "LightPenIII");
-                    IntPtr budgetButtonHandle = Win32Api.FindWindow(null, "LightPen3_Lite");
+                    IntPtr lightPenIIIHandle = Win32Api.FindWindow(null, "LightPenIII");
+                    IntPtr lightPenLiteHandle = Win32Api.FindWindow(null, "LightPen3_Lite");
 
                     // A stroke that ended with a side flag set tells both windows which edge it
                     // left, then returns before any touch-up. No down was sent for such a stroke,
@@ -1377,29 +1346,29 @@ namespace ObdaNor
                     // tested first; top and bottom count only when neither right nor left is set.
                     if (RightSideFlag && !TopSideFlag && !BottomSideFlag)
                     {
-                        Win32Api.SendMessage(budgetButtonHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(correctButtonHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenIIIHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
                         RightSideFlag = false;
                         return;
                     }
                     else if (LeftSideFlag && !TopSideFlag && !BottomSideFlag)
                     {
-                        Win32Api.SendMessage(correctButtonHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(budgetButtonHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenIIIHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
                         LeftSideFlag = false;
                         return;
                     }
                     else if (TopSideFlag && !RightSideFlag && !LeftSideFlag)
                     {
-                        Win32Api.SendMessage(correctButtonHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(budgetButtonHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenIIIHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
                         TopSideFlag = false;
                         return;
                     }
                     else if (BottomSideFlag && !RightSideFlag && !LeftSideFlag)
                     {
-                        Win32Api.SendMessage(correctButtonHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(budgetButtonHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenIIIHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
                         BottomSideFlag = false;
                         return;
                     }
@@ -1424,17 +1393,12 @@ namespace ObdaNor
                         penmountMonitor[7] = (byte)((Convert.ToInt32((int)(lastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
                         penmountMonitor[8] = (byte)(Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
                         penmountMonitor[9] = (byte)((Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
-                        Stream inStrimg4 = new MemoryStream();
-                        BinaryWriter hi4 = new BinaryWriter(inStrimg4);
-                        System.Drawing.Imaging.BitmapData InputBMD4 = new System.Drawing.Imaging.BitmapData();
-                        InputBMD4.Width = Convert.ToInt32(lastPoint.X);
-                        InputBMD4.Height = Convert.ToInt32(lastPoint.Y);
-                        byte[] Hi4 = BitConverter.GetBytes(InputBMD4.Width);
-                        byte[] Lo4 = BitConverter.GetBytes(InputBMD4.Height);
-                        penmountMonitor[10] = Hi4[0];
-                        penmountMonitor[11] = Hi4[1];
-                        penmountMonitor[12] = Lo4[0];
-                        penmountMonitor[13] = Lo4[1];
+                        byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(lastPoint.X));
+                        byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(lastPoint.Y));
+                        penmountMonitor[10] = xBytes[0];
+                        penmountMonitor[11] = xBytes[1];
+                        penmountMonitor[12] = yBytes[0];
+                        penmountMonitor[13] = yBytes[1];
                         penmountMonitor[16] = 1;
                     }
                     if (oldPenCount == 2)
@@ -1464,8 +1428,8 @@ namespace ObdaNor
                     {
                         // With light-point output, the end of the stroke goes to the dual-pen
                         // window as WM_AP instead of a HID report.
-                        IntPtr hwd = FindWindow(null, "Dual Pen White Board");
-                        SendMessage(hwd, WM_AP, IntPtr.Zero, IntPtr.Zero);
+                        IntPtr whiteBoardHandle = FindWindow(null, "Dual Pen White Board");
+                        SendMessage(whiteBoardHandle, WM_AP, IntPtr.Zero, IntPtr.Zero);
                     }
                     // cursorControl is cleared so that the next report with points is treated as
                     // the first of a new stroke.
@@ -2186,37 +2150,37 @@ namespace ObdaNor
                         WindowsHookSample.MouseHook.Enabled = false;
                         isMousemove = false;
 
-                        IntPtr correctButtonHandle = FindWindow(null, "LightPenIII");
-                        IntPtr budgetButtonHandle = FindWindow(null, "LightPen3_Lite");
+                        IntPtr lightPenIIIHandle = FindWindow(null, "LightPenIII");
+                        IntPtr lightPenLiteHandle = FindWindow(null, "LightPen3_Lite");
 
                         if (RightSideFlag && !TopSideFlag && !BottomSideFlag)
                         {
-                            SendMessage(correctButtonHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(budgetButtonHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenIIIHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
                             RightSideFlag = false;
                             buttonDown = false;
                             return;
                         }
                         else if (LeftSideFlag && !TopSideFlag && !BottomSideFlag)
                         {
-                            SendMessage(correctButtonHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(budgetButtonHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenIIIHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
                             LeftSideFlag = false;
                             buttonDown = false;
                             return;
                         }
                         else if (TopSideFlag && !RightSideFlag && !LeftSideFlag)
                         {
-                            SendMessage(correctButtonHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(budgetButtonHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenIIIHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
                             TopSideFlag = false;
                             buttonDown = false;
                             return;
                         }
                         else if (BottomSideFlag && !RightSideFlag && !LeftSideFlag)
                         {
-                            SendMessage(correctButtonHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(budgetButtonHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenIIIHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
                             BottomSideFlag = false;
                             buttonDown = false;
                             return;
@@ -2250,8 +2214,8 @@ namespace ObdaNor
                     {
                         // With light-point output and no press registered, the end of the stroke
                         // goes to the dual-pen window as WM_AP.
-                        IntPtr hwd = FindWindow(null, "Dual Pen White Board");
-                        SendMessage(hwd, WM_AP, IntPtr.Zero, IntPtr.Zero);
+                        IntPtr whiteBoardHandle = FindWindow(null, "Dual Pen White Board");
+                        SendMessage(whiteBoardHandle, WM_AP, IntPtr.Zero, IntPtr.Zero);
                     }
                     #endregion
                 }

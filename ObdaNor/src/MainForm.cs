@@ -145,7 +145,7 @@ namespace ObdaNor
             // WM_APP is 0x8000, so this is an application-defined message sent to the window
             // titled "LightPenIII".
             const uint WM_CALIRECOVER = 0x8017;
-            IntPtr AOIhWnd = Win32Api.FindWindow(null, "LightPenIII");
+            IntPtr lightPenIIIHandle = Win32Api.FindWindow(null, "LightPenIII");
 
             _noPointSource = picSizeChanged(_noPointBmp, 4);
             _noPointRGBData = getRGBData(_noPointSource);
@@ -183,7 +183,7 @@ namespace ObdaNor
                             ModuleCalibration = false;
                             RedoCaliflag = false;
                             Cursor.Hide();
-                            Win32Api.SendMessage(AOIhWnd, WM_CALIRECOVER, IntPtr.Zero, IntPtr.Zero);
+                            Win32Api.SendMessage(lightPenIIIHandle, WM_CALIRECOVER, IntPtr.Zero, IntPtr.Zero);
                         }
                         else
                         {
@@ -194,12 +194,12 @@ namespace ObdaNor
                                 Cursor.Hide();
                                 RedoCaliflag = true;
                             }
-                            else { RedoCaliflag = false; Cursor.Hide(); Win32Api.SendMessage(AOIhWnd, WM_CALIRECOVER, IntPtr.Zero, IntPtr.Zero); }
+                            else { RedoCaliflag = false; Cursor.Hide(); Win32Api.SendMessage(lightPenIIIHandle, WM_CALIRECOVER, IntPtr.Zero, IntPtr.Zero); }
                         }
                     }
                     ImageCalibrationForm.Close();
                     ImageCalibrationForm.Dispose();
-                    Win32Api.SendMessage(AOIhWnd, WM_CALIRECOVER, IntPtr.Zero, IntPtr.Zero);
+                    Win32Api.SendMessage(lightPenIIIHandle, WM_CALIRECOVER, IntPtr.Zero, IntPtr.Zero);
                 }
             }
         }
@@ -258,7 +258,7 @@ namespace ObdaNor
         #region windows information check
         private void ObdaNor_Load(object sender, EventArgs e)
         {
-            IntPtr AOIhWnd = FindWindow(null, "Dual Pen White Board");
+            IntPtr whiteBoardHandle = FindWindow(null, "Dual Pen White Board");
             this.Hide();
             HotKey.RegKey(this.Handle, 111, HotKey.KeyModifiers.Ctrl, HotKey.Keys.Q); // Assign the hot key as Ctrl+Q
 
@@ -278,7 +278,7 @@ namespace ObdaNor
 
             // MouseorPoint is true only when a window titled "Dual Pen White Board" was open at
             // load time.
-            if (AOIhWnd != IntPtr.Zero) { MouseorPoint = true; }
+            if (whiteBoardHandle != IntPtr.Zero) { MouseorPoint = true; }
             else { MouseorPoint = false; }
             
             mouseModeToolStripMenuItem.Checked = true;
@@ -304,11 +304,10 @@ namespace ObdaNor
         private void poolingTimer_Tick(object sender, EventArgs e)
         {
             IntPtr PPThWnd = Win32Api.FindWindow("screenClass", null);
-            IntPtr PPT_ZERO = new IntPtr(0);
             // The Ctrl+A keystroke goes to the "screenClass" window once per appearance. PPTActive
             // latches after the first send and is cleared only when the window is gone or the
             // device is off.
-            if (!(PPT_ZERO.Equals(PPThWnd)) && (b_IsDeviceOn == true))
+            if (PPThWnd != IntPtr.Zero && (b_IsDeviceOn == true))
             {
                 if (PPTActive != true)
                 {
