@@ -22,8 +22,8 @@ namespace ObdaNor
         {
             int HidReadSuccessTimeout, dwRealySize;
             Win32Api.OVERLAPPED HIDOverlapped = new Win32Api.OVERLAPPED();
-            IntPtr TheEvent = Win32Api.CreateEvent(IntPtr.Zero, true, false, string.Empty);
-            HIDOverlapped.EventHandle = TheEvent;
+            IntPtr readEvent = Win32Api.CreateEvent(IntPtr.Zero, true, false, string.Empty);
+            HIDOverlapped.EventHandle = readEvent;
             HIDOverlapped.Offset = 0;
             HIDOverlapped.OffsetHigh = 0;
 
@@ -34,7 +34,7 @@ namespace ObdaNor
                 Win32Api.ReadFile(OpenHIDHandle, dataBuffer, OpenCapabilities.InputReportByteLength, out dwRealySize, ref HIDOverlapped);
                 // A return of 0 means the event was signalled in time. A timeout skips the
                 // dispatch and loops to a new read.
-                HidReadSuccessTimeout = Win32Api.WaitForSingleObject(TheEvent, 1000);
+                HidReadSuccessTimeout = Win32Api.WaitForSingleObject(readEvent, 1000);
 
                 if (HidReadSuccessTimeout == 0 && ShowData != null)
                 {
@@ -52,7 +52,7 @@ namespace ObdaNor
                 }
                 // The event was created manual-reset and stays signalled until reset here. Without
                 // this the next wait would return at once.
-                Win32Api.ResetEvent(TheEvent);
+                Win32Api.ResetEvent(readEvent);
             }
         }
 
@@ -106,10 +106,10 @@ namespace ObdaNor
                 Boolean IsExist = File.Exists(path);
                 if (IsExist == true)
                 {
-                    System.Diagnostics.ProcessStartInfo ThePC = new System.Diagnostics.ProcessStartInfo();
-                    ThePC.WorkingDirectory = System.IO.Directory.GetCurrentDirectory();
-                    ThePC.FileName = "LightPenIII.exe";
-                    System.Diagnostics.Process.Start(ThePC);
+                    System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+                    startInfo.WorkingDirectory = System.IO.Directory.GetCurrentDirectory();
+                    startInfo.FileName = "LightPenIII.exe";
+                    System.Diagnostics.Process.Start(startInfo);
                 }
                 else
                 {
@@ -702,10 +702,10 @@ namespace ObdaNor
             ya = offsety;
             xb = (float)0.5 * width;
             yb = (float)0.5 * height;
-            double rda;
+            double radiusSquared;
 
-            double ab = ((float)(1 - (N * 0.01)));
-            double vwb = ((float)(N * 0.01 / Math.Pow(xb, 2)));
+            double baseScale = ((float)(1 - (N * 0.01)));
+            double radialScale = ((float)(N * 0.01 / Math.Pow(xb, 2)));
             xc = xa + xb;
             yc = ya + yb;
 
@@ -713,14 +713,14 @@ namespace ObdaNor
             yd = (int)(disY - yc);
 
 
-            rda = Math.Pow(xd, 2) + Math.Pow(yd, 2);
+            radiusSquared = Math.Pow(xd, 2) + Math.Pow(yd, 2);
 
 
-            double xdd = ab + vwb * (rda);
+            double scale = baseScale + radialScale * (radiusSquared);
 
 
-            double oriX = (double)xc + xd * xdd;
-            double oriY = (double)yc + yd * xdd;
+            double oriX = (double)xc + xd * scale;
+            double oriY = (double)yc + yd * scale;
 
             PreoriX = (float)oriX;
             PreoriY = (float)oriY;
@@ -752,10 +752,10 @@ namespace ObdaNor
             ya = offsety;
             xb = (float)0.5 * width;
             yb = (float)0.5 * height;
-            double rda;
+            double radiusSquared;
 
-            double ab = ((float)(1- (N*0.01)));
-            double vwb = ((float)(N *0.01 / Math.Pow(xb, 2)));
+            double baseScale = ((float)(1- (N*0.01)));
+            double radialScale = ((float)(N *0.01 / Math.Pow(xb, 2)));
 
             xc = xa + xb;
             yc = ya + yb;
@@ -766,14 +766,14 @@ namespace ObdaNor
             yd = (int)(disY - yc);
 
 
-            rda = Math.Pow(xd, 2) + Math.Pow(yd, 2);
+            radiusSquared = Math.Pow(xd, 2) + Math.Pow(yd, 2);
 
 
-            double xdd =ab + vwb * (rda);
+            double scale =baseScale + radialScale * (radiusSquared);
 
 
-            double oriX = (double)xc + xd * xdd;
-            double oriY = (double)yc + yd * xdd;
+            double oriX = (double)xc + xd * scale;
+            double oriY = (double)yc + yd * scale;
 
             PreoriX = (float)oriX;
             PreoriY = (float)oriY;
@@ -804,8 +804,8 @@ namespace ObdaNor
                         notifyIcon1.Visible = false;
                         Program.Run.Close();
                         Application.Restart();
-                        System.Diagnostics.Process curP = System.Diagnostics.Process.GetCurrentProcess();
-                        curP.Kill();
+                        System.Diagnostics.Process currentProcess = System.Diagnostics.Process.GetCurrentProcess();
+                        currentProcess.Kill();
                     }
                 }
                 if (b_IsDeviceOn == false)
@@ -813,8 +813,8 @@ namespace ObdaNor
                     notifyIcon1.Visible = false;
                     Program.Run.Close();
                     Application.Restart();
-                    System.Diagnostics.Process curP = System.Diagnostics.Process.GetCurrentProcess();
-                    curP.Kill();
+                    System.Diagnostics.Process currentProcess = System.Diagnostics.Process.GetCurrentProcess();
+                    currentProcess.Kill();
                 }
             }
         }
@@ -844,7 +844,7 @@ namespace ObdaNor
             byte[] HIDDataBuffer = new byte[64];
             int xpoint = 0;
             int ypoint = 59;
-            int mmm;
+            int packetCount;
 
             Win32Api.OVERLAPPED ReadHIDOverlap = new Win32Api.OVERLAPPED();
             ReadHIDOverlap.Offset = 0;
@@ -854,8 +854,8 @@ namespace ObdaNor
             Color c;
 
             Bitmap bmp = new Bitmap(81, 61, PixelFormat.Format32bppArgb);
-            mmm = 0;
-            while (mmm < 80)
+            packetCount = 0;
+            while (packetCount < 80)
             {
                 if (!Win32Api.ReadFile(OpenHIDHandle, HIDDataBuffer, 64, out bRet, ref ReadHIDOverlap))
                 {
@@ -865,11 +865,11 @@ namespace ObdaNor
 
                 if (HIDDataBuffer[0] == 4)
                 {
-                    mmm++;
+                    packetCount++;
                     for (int i = 1; i <=60; i++)
                     {
-                        int DataInt = Convert.ToInt32(HIDDataBuffer[i]);
-                            c = Color.FromArgb(255, DataInt, DataInt, DataInt);
+                        int gray = Convert.ToInt32(HIDDataBuffer[i]);
+                            c = Color.FromArgb(255, gray, gray, gray);
                             // Each sample is painted as a 2×2 block overlapping its neighbours.
                             // The bitmap is 81×61 so that xpoint + 1 = 80 and ypoint + 1 = 60 stay
                             // inside it.
@@ -1081,8 +1081,7 @@ namespace ObdaNor
             {
                 for (int q2 = 1; q2 <= centerPoint.Count - p2; q2++)
                 {
-                    Point temp9 = centerPoint[q2];
-                    if (temp9.Y < centerPoint[q2 - 1].Y)
+                    if (centerPoint[q2].Y < centerPoint[q2 - 1].Y)
                     {
                         flagPoint = centerPoint[q2];
                         centerPoint[q2] = centerPoint[q2 - 1];
@@ -1092,9 +1091,9 @@ namespace ObdaNor
             }
             while (count < num)
             {
-                for (int i21 = 0; i21 < flagArr.Length; i21++)
+                for (int i = 0; i < flagArr.Length; i++)
                 {
-                    flagArr[i21] = centerPoint[num * count + i21];
+                    flagArr[i] = centerPoint[num * count + i];
                 }
                 for (int p1 = 1; p1 <= flagArr.Length - 1; p1++)
                 {
@@ -1108,9 +1107,9 @@ namespace ObdaNor
                         }
                     }
                 }
-                for (int i2 = 0; i2 < num; i2++)
+                for (int i = 0; i < num; i++)
                 {
-                    centerPoint[num * count + i2] = flagArr[i2];
+                    centerPoint[num * count + i] = flagArr[i];
                 }
                 count = count + 1;
             }

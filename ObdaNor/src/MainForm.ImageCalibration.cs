@@ -24,13 +24,13 @@ namespace ObdaNor
         {
             totalCenterPoint = 0;
             resultRGBData = getRGBData(result);
-            int whiteDot;
+            int blackDot;
             for (int searchY = 0; searchY < maxYSearch; searchY++)
                 for (int searchX = minXSearch; searchX < maxXSearch; searchX++)
                 {
                     maxX = 0;
                     maxY = 0;
-                    whiteDot = 0;
+                    blackDot = 0;
                     isStartXValue = false;
                     // A pixel counts only when all three channels are 255. analysisImage_v3 sets
                     // each channel to 0 or 255 on its own, so a pixel from it is white only when
@@ -41,7 +41,7 @@ namespace ObdaNor
                         
                         //垂直找点
                         movY = startPoint.Y;
-                        // Walks down at most keyValue rows. whiteDot here counts non-white pixels,
+                        // Walks down at most keyValue rows. blackDot counts the non-white pixels,
                         // and more than 10 of them end the walk, so a column with short dark
                         // breaks still measures as one spot. endPoint is left on the last white
                         // row, which is at least the start pixel.
@@ -53,8 +53,8 @@ namespace ObdaNor
                                 endPoint = new Point(searchX, movY);
                             }
                             else
-                                whiteDot++;
-                            if (whiteDot > 10)
+                                blackDot++;
+                            if (blackDot > 10)
                                 break;
                             movY++;
                         }
@@ -853,7 +853,6 @@ namespace ObdaNor
             int result = 0;
             byte[] buf = new byte[64];
             byte[] recv = new byte[64];
-            Bitmap yourBitmap = new Bitmap(640, 480, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             int buf_index;
             int HListPoint;
             int XlistPoint;
@@ -880,10 +879,10 @@ namespace ObdaNor
                     buf[6] = (byte)0x00;
                     // Tile origin minus 4, divided by 4. For the first tile (0 - 4) >> 2 is -1,
                     // sent as 0xFF; for X 80 it is 19.
-                    buf[7] = (byte)(decimal.ToInt32((LastPenX - 4) >> 2) & 0xff);
+                    buf[7] = (byte)(((LastPenX - 4) >> 2) & 0xff);
                     // Same for Y, in the low 7 bits with the top bit always set: Y 0 gives 0xFF, Y
                     // 60 gives 0x8E.
-                    buf[8] = (byte)((decimal.ToInt32((LastPenY - 4) >> 2) & 0x7f) | 0x80);
+                    buf[8] = (byte)((((LastPenY - 4) >> 2) & 0x7f) | 0x80);
                     for (buf_index = 9; buf_index < 64; buf_index++)
                         buf[buf_index] = (byte)0x00;
                     Win32Api.WriteFile(OpenHIDHandle, buf, 64, out count, IntPtr.Zero);
@@ -917,7 +916,6 @@ namespace ObdaNor
                     }
                 }
             }
-            yourBitmap.Dispose();
         }
         #endregion
     }

@@ -579,7 +579,7 @@ namespace ObdaNor
 
                 outBuffer[0] = 2; // Feature
                 outBuffer[1] = 1; // flash
-                outBuffer[2] = Convert.ToByte(decimal.ToInt32(32) & 0xFF);
+                outBuffer[2] = Convert.ToByte(32 & 0xFF);
                 outBuffer[3] = Convert.ToByte(0 >> 8 & 0xFF);
 
                 Win32Api.WriteFile(OpenHIDHandle, outBuffer, 64, out NumberofBytesWritten, IntPtr.Zero);
@@ -690,7 +690,7 @@ namespace ObdaNor
                 // and exposure as 16-bit little-endian words in bytes 6 to 9.
                 outBuffer[2] = Convert.ToByte(decimal.ToInt32(numericUpDownFlashAddr.Value) & 0xFF);
                 outBuffer[3] = Convert.ToByte(decimal.ToInt32(numericUpDownFlashAddr.Value) >> 8 & 0xFF);
-                outBuffer[4] = Convert.ToByte(decimal.ToInt32(4) & 0xFF);
+                outBuffer[4] = Convert.ToByte(4 & 0xFF);
                 outBuffer[5] = Convert.ToByte(0 >> 8 & 0xFF);
 
                 outBuffer[6] = Convert.ToByte(decimal.ToInt32(numeric_threshold.Value) & 0xFF);
@@ -708,25 +708,25 @@ namespace ObdaNor
 
                 // The corners go to flash address 32, as four 16-bit little-endian X,Y pairs in
                 // bytes 4 to 19. Values above 65535 lose their upper bits.
-                outBuffer[2] = Convert.ToByte(decimal.ToInt32(32) & 0xFF);
+                outBuffer[2] = Convert.ToByte(32 & 0xFF);
                 outBuffer[3] = Convert.ToByte(0 >> 8 & 0xFF);
 
-                outBuffer[4] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[0]) & 0xFF);
-                outBuffer[5] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[0]) >> 8 & 0xFF);
-                outBuffer[6] = Convert.ToByte(decimal.ToInt32((int)srcY[0]) & 0xFF);
-                outBuffer[7] = Convert.ToByte(decimal.ToInt32((int)srcY[0]) >> 8 & 0xFF);
-                outBuffer[8] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[1]) & 0xFF);
-                outBuffer[9] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[1]) >> 8 & 0xFF);
-                outBuffer[10] = Convert.ToByte(decimal.ToInt32((int)srcY[1]) & 0xFF);
-                outBuffer[11] = Convert.ToByte(decimal.ToInt32((int)srcY[1]) >> 8 & 0xFF);
-                outBuffer[12] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[2]) & 0xFF);
-                outBuffer[13] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[2]) >> 8 & 0xFF);
-                outBuffer[14] = Convert.ToByte(decimal.ToInt32((int)srcY[2]) & 0xFF);
-                outBuffer[15] = Convert.ToByte(decimal.ToInt32((int)srcY[2]) >> 8 & 0xFF);
-                outBuffer[16] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[3]) & 0xFF);
-                outBuffer[17] = Convert.ToByte(decimal.ToInt32((int)SourcePointX[3]) >> 8 & 0xFF);
-                outBuffer[18] = Convert.ToByte(decimal.ToInt32((int)srcY[3]) & 0xFF);
-                outBuffer[19] = Convert.ToByte(decimal.ToInt32((int)srcY[3]) >> 8 & 0xFF);
+                outBuffer[4] = Convert.ToByte((int)SourcePointX[0] & 0xFF);
+                outBuffer[5] = Convert.ToByte((int)SourcePointX[0] >> 8 & 0xFF);
+                outBuffer[6] = Convert.ToByte((int)srcY[0] & 0xFF);
+                outBuffer[7] = Convert.ToByte((int)srcY[0] >> 8 & 0xFF);
+                outBuffer[8] = Convert.ToByte((int)SourcePointX[1] & 0xFF);
+                outBuffer[9] = Convert.ToByte((int)SourcePointX[1] >> 8 & 0xFF);
+                outBuffer[10] = Convert.ToByte((int)srcY[1] & 0xFF);
+                outBuffer[11] = Convert.ToByte((int)srcY[1] >> 8 & 0xFF);
+                outBuffer[12] = Convert.ToByte((int)SourcePointX[2] & 0xFF);
+                outBuffer[13] = Convert.ToByte((int)SourcePointX[2] >> 8 & 0xFF);
+                outBuffer[14] = Convert.ToByte((int)srcY[2] & 0xFF);
+                outBuffer[15] = Convert.ToByte((int)srcY[2] >> 8 & 0xFF);
+                outBuffer[16] = Convert.ToByte((int)SourcePointX[3] & 0xFF);
+                outBuffer[17] = Convert.ToByte((int)SourcePointX[3] >> 8 & 0xFF);
+                outBuffer[18] = Convert.ToByte((int)srcY[3] & 0xFF);
+                outBuffer[19] = Convert.ToByte((int)srcY[3] >> 8 & 0xFF);
 
 
 
@@ -816,13 +816,11 @@ namespace ObdaNor
         private void doPointsModify()
         {
             // Indexes 0 to 3 of centerPoint must exist; fewer points throw here.
-            Point temPoints = centerPoint[2];
-            double temWidth = Math.Sqrt(Math.Pow(temPoints.X - centerPoint[3].X, 2) + Math.Pow(centerPoint[2].Y - centerPoint[3].Y, 2));
+            double temWidth = Math.Sqrt(Math.Pow(centerPoint[2].X - centerPoint[3].X, 2) + Math.Pow(centerPoint[2].Y - centerPoint[3].Y, 2));
             double temHeight = Math.Sqrt(Math.Pow(centerPoint[2].X - centerPoint[0].X, 2) + Math.Pow(centerPoint[2].Y - centerPoint[0].Y, 2));
             double temUpWidth = Math.Sqrt(Math.Pow(centerPoint[0].X - centerPoint[1].X, 2) + Math.Pow(centerPoint[0].Y - centerPoint[1].Y, 2));
             WHRation = (float)(temWidth / temHeight);
-            double AreaCheck = 0;
-            AreaCheck = (temUpWidth + temWidth) * temHeight / 2.0f;
+            double AreaCheck = (temUpWidth + temWidth) * temHeight / 2.0f;
             // Same ratio bands as in readFlash. Inside them the area decides between WHRation 1
             // with AutoK2 -2 and WHRation 2.5 with AutoK2 -3. Outside them the measured ratio is
             // kept and AutoK2 is -2.
