@@ -131,10 +131,10 @@ namespace ObdaNor
                         // X is scaled from pixels to 0..32768 and split low byte first. Example: X
                         // 960 on a 1920-wide screen gives 16384 = 0x4000, so the low byte is 0x00
                         // and the high byte 0x40. The cast truncates, so 1919.9 gives 32766.
-                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.X_LOW_INDEX] = (byte)(Convert.ToInt32((int)(lastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.X_HIGH_INDEX] = (byte)((Convert.ToInt32((int)(lastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.Y_LOW_INDEX] = (byte)(Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.Y_HIGH_INDEX] = (byte)((Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.X_LOW_INDEX] = (byte)((int)(lastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.X_HIGH_INDEX] = (byte)(((int)(lastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.Y_LOW_INDEX] = (byte)((int)(lastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                        penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.Y_HIGH_INDEX] = (byte)(((int)(lastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                         // This touch-up always carries a contact count of 1 and pen id 2, even
                         // after a two-point stroke.
                         penmountMonitor[(int)g_PenMountMonitorReport_Descriptor.FINGERCOUNT_INDEX] = (byte)1;
@@ -767,14 +767,14 @@ namespace ObdaNor
                                 {
                                     //Notify Penmount Monitor HID driver mouse button down event
                                     penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                    penmountMonitor[1] = (int)0;//button
-                                    penmountMonitor[2] = (int)0;
-                                    penmountMonitor[3] = (int)0;
+                                    penmountMonitor[1] = 0;//button
+                                    penmountMonitor[2] = 0;
+                                    penmountMonitor[3] = 0;
                                     penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                    penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                    penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                    penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
-                                    penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                    penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                    penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                    penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);
+                                    penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                     // BitConverter uses the machine's byte order, which is low
                                     // byte first on little-endian hardware. Bytes 10 and 11
                                     // therefore hold pixel X and bytes 12 and 13 pixel Y, each cut
@@ -796,22 +796,22 @@ namespace ObdaNor
                                     // 2011-2-17 Added to Penmount Monitor
                                     // Init map point
                                     penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                    penmountMonitor[1] = (int)0;//button
-                                    penmountMonitor[2] = (int)0;
-                                    penmountMonitor[3] = (int)0;
+                                    penmountMonitor[1] = 0;//button
+                                    penmountMonitor[2] = 0;
+                                    penmountMonitor[3] = 0;
                                     penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                    penmountMonitor[5] = (int)0;
-                                    penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                    penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                    penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
-                                    penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                    penmountMonitor[5] = 0;
+                                    penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                    penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                    penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);
+                                    penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                     // Enable map point
                                     penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN);
                                     penmountMonitor[11] = (int)1;
-                                    penmountMonitor[12] = (byte)(Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                    penmountMonitor[13] = (byte)((Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                    penmountMonitor[14] = (byte)(Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                    penmountMonitor[15] = (byte)((Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                    penmountMonitor[12] = (byte)((int)(warpedX2 * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                    penmountMonitor[13] = (byte)(((int)(warpedX2 * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                    penmountMonitor[14] = (byte)((int)(warpedY2 * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                    penmountMonitor[15] = (byte)(((int)(warpedY2 * (32768f / screenHeight)) & 0xFF00) >> 8);
                                     penmountMonitor[16] = 2;
                                 }
                                 // Reports go to the HID handle only when MouseorPoint is false.
@@ -899,21 +899,21 @@ namespace ObdaNor
 
                                         //Notify Penmount Monitor HID driver last points down event
                                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                        penmountMonitor[1] = (int)0;//button
-                                        penmountMonitor[2] = (int)0;
-                                        penmountMonitor[3] = (int)0;
+                                        penmountMonitor[1] = 0;//button
+                                        penmountMonitor[2] = 0;
+                                        penmountMonitor[3] = 0;
                                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                        penmountMonitor[5] = (int)0;
-                                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[5] = 0;
+                                        penmountMonitor[6] = (byte)((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[7] = (byte)(((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[8] = (byte)((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[9] = (byte)(((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN);
                                         penmountMonitor[11] = (int)1;
-                                        penmountMonitor[12] = (byte)(Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[13] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[14] = (byte)(Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[15] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[12] = (byte)((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[13] = (byte)(((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[14] = (byte)((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[15] = (byte)(((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[16] = 2;
                                         if (!MouseorPoint)
                                         {
@@ -921,21 +921,21 @@ namespace ObdaNor
                                         }
                                         //Notify Penmount Monitor HID driver last points up event
                                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                        penmountMonitor[1] = (int)0;//button
-                                        penmountMonitor[2] = (int)0;
-                                        penmountMonitor[3] = (int)0;
+                                        penmountMonitor[1] = 0;//button
+                                        penmountMonitor[2] = 0;
+                                        penmountMonitor[3] = 0;
                                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP;//touch mode
-                                        penmountMonitor[5] = (int)0;
-                                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[5] = 0;
+                                        penmountMonitor[6] = (byte)((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[7] = (byte)(((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[8] = (byte)((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[9] = (byte)(((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP);
                                         penmountMonitor[11] = (int)1;
-                                        penmountMonitor[12] = (byte)(Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[13] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[14] = (byte)(Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[15] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[12] = (byte)((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[13] = (byte)(((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[14] = (byte)((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[15] = (byte)(((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[16] = 2;
                                         if (!MouseorPoint)
                                         {
@@ -952,14 +952,14 @@ namespace ObdaNor
                                             if (d1 < 100)
                                             {
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[6] = (byte)((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                                penmountMonitor[9] = (byte)(((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(p1LastPoint.X));
                                                 byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(p1LastPoint.Y));
                                                 penmountMonitor[10] = xBytes[0];
@@ -974,14 +974,14 @@ namespace ObdaNor
                                                 }
 
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                                penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 xBytes = BitConverter.GetBytes(Convert.ToInt32(warpedX));
                                                 yBytes = BitConverter.GetBytes(Convert.ToInt32(warpedY));
                                                 penmountMonitor[10] = xBytes[0];
@@ -1000,14 +1000,14 @@ namespace ObdaNor
                                             if (d2 < 100)
                                             {
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[6] = (byte)((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                                penmountMonitor[9] = (byte)(((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(p2LastPoint.X));
                                                 byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(p2LastPoint.Y));
                                                 penmountMonitor[10] = xBytes[0];
@@ -1021,14 +1021,14 @@ namespace ObdaNor
                                                 }
 
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                                penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 xBytes = BitConverter.GetBytes(Convert.ToInt32(warpedX));
                                                 yBytes = BitConverter.GetBytes(Convert.ToInt32(warpedY));
                                                 penmountMonitor[10] = xBytes[0];
@@ -1047,14 +1047,14 @@ namespace ObdaNor
                                     {
                                         //Notify Penmount Monitor HID driver mouse move event
                                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                        penmountMonitor[1] = (int)0;//button
-                                        penmountMonitor[2] = (int)0;
-                                        penmountMonitor[3] = (int)0;
+                                        penmountMonitor[1] = 0;//button
+                                        penmountMonitor[2] = 0;
+                                        penmountMonitor[3] = 0;
                                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(warpedX));
                                         byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(warpedY));
                                         penmountMonitor[10] = xBytes[0];
@@ -1075,14 +1075,14 @@ namespace ObdaNor
                                         ePoint.Clear();//Clear e-point queue
                                         //Notify Penmount Monitor HID driver first point down event
                                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                        penmountMonitor[1] = (int)0;//button
-                                        penmountMonitor[2] = (int)0;
-                                        penmountMonitor[3] = (int)0;
+                                        penmountMonitor[1] = 0;//button
+                                        penmountMonitor[2] = 0;
+                                        penmountMonitor[3] = 0;
                                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[6] = (byte)((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[7] = (byte)(((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[8] = (byte)((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[9] = (byte)(((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[16] = 1;
                                         if (!MouseorPoint)
                                         {
@@ -1090,14 +1090,14 @@ namespace ObdaNor
                                         }
                                         //Notify Penmount Monitor HID driver first point up event
                                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                        penmountMonitor[1] = (int)0;//button
-                                        penmountMonitor[2] = (int)0;
-                                        penmountMonitor[3] = (int)0;
+                                        penmountMonitor[1] = 0;//button
+                                        penmountMonitor[2] = 0;
+                                        penmountMonitor[3] = 0;
                                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP;//touch mode
-                                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[6] = (byte)((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[7] = (byte)(((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[8] = (byte)((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[9] = (byte)(((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[16] = 1;
                                         if (!MouseorPoint)
                                         {
@@ -1105,21 +1105,21 @@ namespace ObdaNor
                                         }
                                         //Notify Penmount Monitor HID driver both points up event
                                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                        penmountMonitor[1] = (int)0;//button
-                                        penmountMonitor[2] = (int)0;
-                                        penmountMonitor[3] = (int)0;
+                                        penmountMonitor[1] = 0;//button
+                                        penmountMonitor[2] = 0;
+                                        penmountMonitor[3] = 0;
                                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP;//touch mode
-                                        penmountMonitor[5] = (int)0;
-                                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
-                                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[5] = 0;
+                                        penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);
+                                        penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP);
                                         penmountMonitor[11] = 1;
-                                        penmountMonitor[12] = (byte)(Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[13] = (byte)((Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[14] = (byte)(Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                                        penmountMonitor[15] = (byte)((Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[12] = (byte)((int)(warpedX2 * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[13] = (byte)(((int)(warpedX2 * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[14] = (byte)((int)(warpedY2 * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                                        penmountMonitor[15] = (byte)(((int)(warpedY2 * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[16] = 2;
                                         if (!MouseorPoint)
                                         {
@@ -1141,21 +1141,21 @@ namespace ObdaNor
                                             if (d1 < 100)
                                             {
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                                penmountMonitor[5] = (int)0;
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[5] = 0;
+                                                penmountMonitor[6] = (byte)((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[9] = (byte)(((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP);
                                                 penmountMonitor[11] = (int)1;
-                                                penmountMonitor[12] = (byte)(Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF);
-                                                penmountMonitor[13] = (byte)((Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[14] = (byte)(Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[15] = (byte)((Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[12] = (byte)((int)(warpedX2 * (32768f / screenWidth)) & 0xFF);
+                                                penmountMonitor[13] = (byte)(((int)(warpedX2 * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[14] = (byte)((int)(warpedY2 * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[15] = (byte)(((int)(warpedY2 * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[16] = (int)2;
                                                 if (!MouseorPoint)
                                                 {
@@ -1163,21 +1163,21 @@ namespace ObdaNor
                                                 }
 
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                                penmountMonitor[5] = (int)0;
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[5] = 0;
+                                                penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN);
                                                 penmountMonitor[11] = (int)1;
-                                                penmountMonitor[12] = (byte)(Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF);
-                                                penmountMonitor[13] = (byte)((Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[14] = (byte)(Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[15] = (byte)((Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[12] = (byte)((int)(warpedX2 * (32768f / screenWidth)) & 0xFF);
+                                                penmountMonitor[13] = (byte)(((int)(warpedX2 * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[14] = (byte)((int)(warpedY2 * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[15] = (byte)(((int)(warpedY2 * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[16] = (int)2;
                                                 if (!MouseorPoint)
                                                 {
@@ -1193,21 +1193,21 @@ namespace ObdaNor
                                             if (d2 < 100)
                                             {
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP;//touch mode
-                                                penmountMonitor[5] = (int)0;
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[5] = 0;
+                                                penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN);
                                                 penmountMonitor[11] = (int)1;
-                                                penmountMonitor[12] = (byte)(Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF);
-                                                penmountMonitor[13] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[14] = (byte)(Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[15] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[12] = (byte)((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF);
+                                                penmountMonitor[13] = (byte)(((int)(p1LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[14] = (byte)((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[15] = (byte)(((int)(p1LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[16] = (int)2;
                                                 if (!MouseorPoint)
                                                 {
@@ -1215,21 +1215,21 @@ namespace ObdaNor
                                                 }
 
                                                 penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                                penmountMonitor[1] = (int)0;//button
-                                                penmountMonitor[2] = (int)0;
-                                                penmountMonitor[3] = (int)0;
+                                                penmountMonitor[1] = 0;//button
+                                                penmountMonitor[2] = 0;
+                                                penmountMonitor[3] = 0;
                                                 penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                                penmountMonitor[5] = (int)0;
-                                                penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                                penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[5] = 0;
+                                                penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                                penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN);
                                                 penmountMonitor[11] = (int)1;
-                                                penmountMonitor[12] = (byte)(Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF);
-                                                penmountMonitor[13] = (byte)((Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                                penmountMonitor[14] = (byte)(Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF);
-                                                penmountMonitor[15] = (byte)((Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                                penmountMonitor[12] = (byte)((int)(warpedX2 * (32768f / screenWidth)) & 0xFF);
+                                                penmountMonitor[13] = (byte)(((int)(warpedX2 * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                                penmountMonitor[14] = (byte)((int)(warpedY2 * (32768f / screenHeight)) & 0xFF);
+                                                penmountMonitor[15] = (byte)(((int)(warpedY2 * (32768f / screenHeight)) & 0xFF00) >> 8);
                                                 penmountMonitor[16] = (int)2;
                                                 if (!MouseorPoint)
                                                 {
@@ -1242,21 +1242,21 @@ namespace ObdaNor
                                     {
                                         //Notify Penmount Monitor HID driver mouse move event
                                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                                        penmountMonitor[1] = (int)0;//button
-                                        penmountMonitor[2] = (int)0;
-                                        penmountMonitor[3] = (int)0;
+                                        penmountMonitor[1] = 0;//button
+                                        penmountMonitor[2] = 0;
+                                        penmountMonitor[3] = 0;
                                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN;//touch mode
-                                        penmountMonitor[5] = (int)0;
-                                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(warpedX * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF);
-                                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(warpedY * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[5] = 0;
+                                        penmountMonitor[6] = (byte)((int)(warpedX * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                                        penmountMonitor[7] = (byte)(((int)(warpedX * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[8] = (byte)((int)(warpedY * (32768f / screenHeight)) & 0xFF);
+                                        penmountMonitor[9] = (byte)(((int)(warpedY * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_DOWN);
                                         penmountMonitor[11] = (int)1;
-                                        penmountMonitor[12] = (byte)(Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF);
-                                        penmountMonitor[13] = (byte)((Convert.ToInt32((int)(warpedX2 * (32768f / screenWidth))) & 0xFF00) >> 8);
-                                        penmountMonitor[14] = (byte)(Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF);
-                                        penmountMonitor[15] = (byte)((Convert.ToInt32((int)(warpedY2 * (32768f / screenHeight))) & 0xFF00) >> 8);
+                                        penmountMonitor[12] = (byte)((int)(warpedX2 * (32768f / screenWidth)) & 0xFF);
+                                        penmountMonitor[13] = (byte)(((int)(warpedX2 * (32768f / screenWidth)) & 0xFF00) >> 8);
+                                        penmountMonitor[14] = (byte)((int)(warpedY2 * (32768f / screenHeight)) & 0xFF);
+                                        penmountMonitor[15] = (byte)(((int)(warpedY2 * (32768f / screenHeight)) & 0xFF00) >> 8);
                                         penmountMonitor[16] = (int)2;
                                     }
                                 }
@@ -1385,14 +1385,14 @@ namespace ObdaNor
                     {
                         //Notify Penmount Monitor HID driver touch up event
                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                        penmountMonitor[1] = (int)0;//button
-                        penmountMonitor[2] = (int)0;
-                        penmountMonitor[3] = (int)0;
+                        penmountMonitor[1] = 0;//button
+                        penmountMonitor[2] = 0;
+                        penmountMonitor[3] = 0;
                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP;//touch mode
-                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(lastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(lastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                        penmountMonitor[6] = (byte)((int)(lastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                        penmountMonitor[7] = (byte)(((int)(lastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                        penmountMonitor[8] = (byte)((int)(lastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                        penmountMonitor[9] = (byte)(((int)(lastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                         byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(lastPoint.X));
                         byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(lastPoint.Y));
                         penmountMonitor[10] = xBytes[0];
@@ -1405,19 +1405,19 @@ namespace ObdaNor
                     {
                         //Notify Penmount Monitor HID driver both points up event
                         penmountMonitor[0] = (int)g_PenMountMonitorReport_Descriptor.HID_REPORTID_ABS;//Penmount monitor report ID
-                        penmountMonitor[1] = (int)0;//button
+                        penmountMonitor[1] = 0;//button
                         penmountMonitor[4] = (int)g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP;//touch mode
-                        penmountMonitor[5] = (int)0;
-                        penmountMonitor[6] = (byte)(Convert.ToInt32((int)(lastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                        penmountMonitor[7] = (byte)((Convert.ToInt32((int)(lastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                        penmountMonitor[8] = (byte)(Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                        penmountMonitor[9] = (byte)((Convert.ToInt32((int)(lastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                        penmountMonitor[5] = 0;
+                        penmountMonitor[6] = (byte)((int)(lastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                        penmountMonitor[7] = (byte)(((int)(lastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                        penmountMonitor[8] = (byte)((int)(lastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                        penmountMonitor[9] = (byte)(((int)(lastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                         penmountMonitor[10] = (byte)(g_PenMountMonitorReport_Descriptor.HID_TOUCH_MODE_UP);
                         penmountMonitor[11] = (int)1;
-                        penmountMonitor[12] = (byte)(Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF);//X axis, LSB in low level
-                        penmountMonitor[13] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768f / screenWidth))) & 0xFF00) >> 8);
-                        penmountMonitor[14] = (byte)(Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF);//Ymax = 32767
-                        penmountMonitor[15] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+                        penmountMonitor[12] = (byte)((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF);//X axis, LSB in low level
+                        penmountMonitor[13] = (byte)(((int)(p2LastPoint.X * (32768f / screenWidth)) & 0xFF00) >> 8);
+                        penmountMonitor[14] = (byte)((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF);//Ymax = 32767
+                        penmountMonitor[15] = (byte)(((int)(p2LastPoint.Y * (32768f / screenHeight)) & 0xFF00) >> 8);
                         penmountMonitor[16] = 2;
                     }
                     if (!MouseorPoint)
@@ -1479,15 +1479,14 @@ namespace ObdaNor
                     buffer[2] = realPointCount;
                     if (realPointCount == 0)
                     {//When real point count = 0
-                        // Type 0 is INPUT_MOUSE and flag 4 is MOUSEEVENTF_LEFTUP. Without
-                        // MOUSEEVENTF_MOVE, dx and dy are not used, so the release happens
-                        // wherever the cursor already is.
+                        // Without MOUSEEVENTF_MOVE, dx and dy are not used, so the release
+                        // happens wherever the cursor already is.
                         INPUT[] TouchMode_Up = new INPUT[1];
-                        TouchMode_Up[0].type = 0x0;
+                        TouchMode_Up[0].type = INPUT_MOUSE;
                         TouchMode_Up[0].mi.dx = (int)MouselastPoint.X;//2011-06-17  //2011-07-01
                         TouchMode_Up[0].mi.dy = (int)MouselastPoint.Y;//2011-06-17
                         TouchMode_Up[0].mi.mouseData = 0;
-                        TouchMode_Up[0].mi.dwFlags = 4;
+                        TouchMode_Up[0].mi.dwFlags = (uint)Win32Api.MOUSEEVENTF_LEFTUP;
                         TouchMode_Up[0].mi.time = 0;
                         TouchMode_Up[0].mi.dwExtraInfo = (IntPtr)0;
                         if (!MouseorPoint)
@@ -1597,7 +1596,7 @@ namespace ObdaNor
                                 // The move and the left-down go out in one SendInput call, so the
                                 // press lands at the new position.
                                 INPUT[] MouseDown = new INPUT[2];
-                                MouseDown[0].type = (INPUT_MOUSE);
+                                MouseDown[0].type = INPUT_MOUSE;
                                 MouseDown[0].mi.mouseData = 0;
                                 if (!frontceilingflag)
                                 {
@@ -1709,7 +1708,7 @@ namespace ObdaNor
                                 MouseDown[0].mi.time = 0;
                                 MouseDown[0].mi.dwExtraInfo = (IntPtr)0;
 
-                                MouseDown[1].type = (INPUT_MOUSE);
+                                MouseDown[1].type = INPUT_MOUSE;
                                 MouseDown[1].mi.dx = 0;
                                 MouseDown[1].mi.dy = 0;
                                 MouseDown[1].mi.mouseData = 0;
@@ -1846,7 +1845,7 @@ namespace ObdaNor
                             {
                                 isMousemove = true;
                                 INPUT[] MouseMove = new INPUT[1];
-                                MouseMove[0].type = (INPUT_MOUSE);
+                                MouseMove[0].type = INPUT_MOUSE;
                                 MouseMove[0].mi.mouseData = 0;
                                 if (!frontceilingflag)
                                 {
@@ -1974,7 +1973,7 @@ namespace ObdaNor
                                         if (isMouseStopDown)
                                         {
                                             INPUT[] mouseEventXpDrag = new INPUT[2];
-                                            mouseEventXpDrag[0].type = (INPUT_MOUSE);
+                                            mouseEventXpDrag[0].type = INPUT_MOUSE;
                                             mouseEventXpDrag[0].mi.mouseData = 0;
                                             mouseEventXpDrag[0].mi.dx = (int)(warpedX * 65535f / screenWidth);
                                             mouseEventXpDrag[0].mi.dy = (int)(warpedY * 65535f / screenHeight);
@@ -1982,7 +1981,7 @@ namespace ObdaNor
                                             mouseEventXpDrag[0].mi.time = 0;
                                             mouseEventXpDrag[0].mi.dwExtraInfo = (IntPtr)0;
 
-                                            mouseEventXpDrag[1].type = (INPUT_MOUSE);
+                                            mouseEventXpDrag[1].type = INPUT_MOUSE;
                                             mouseEventXpDrag[1].mi.dx = 0;
                                             mouseEventXpDrag[1].mi.dy = 0;
                                             mouseEventXpDrag[1].mi.mouseData = 0;
@@ -2005,7 +2004,7 @@ namespace ObdaNor
                                         // A second finger releases the left button and marks it to
                                         // be pressed again once a single finger remains.
                                         INPUT[] mouseEventXp = new INPUT[1];
-                                        mouseEventXp[0].type = (INPUT_MOUSE);
+                                        mouseEventXp[0].type = INPUT_MOUSE;
                                         mouseEventXp[0].mi.dx = 0;
                                         mouseEventXp[0].mi.dy = 0;
                                         mouseEventXp[0].mi.mouseData = 0;
@@ -2192,7 +2191,7 @@ namespace ObdaNor
                         // This is a left-up without the move flag, so it releases at the current
                         // cursor position.
                         INPUT[] MouseUp = new INPUT[1];
-                        MouseUp[0].type = (INPUT_MOUSE);
+                        MouseUp[0].type = INPUT_MOUSE;
                         MouseUp[0].mi.dx = 0;
                         MouseUp[0].mi.dy = 0;
                         MouseUp[0].mi.mouseData = 0;
