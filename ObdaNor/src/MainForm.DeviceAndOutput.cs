@@ -17,8 +17,8 @@ namespace ObdaNor
 				double height = Math.Sqrt(Math.Pow(SourcePointX[2] - SourcePointX[0], 2.0) + Math.Pow(srcY[2] - srcY[0], 2.0));
 				double upWidth = Math.Sqrt(Math.Pow(SourcePointX[0] - SourcePointX[1], 2.0) + Math.Pow(srcY[0] - srcY[1], 2.0));
 				WHRation = (float)(width / height);
-				// Trapezoid area of the two widths and the height. For edges of 250 and 250 and a height of
-				// 100, the ratio is 2.5 and the area is (250+250)*100/2 = 25000.
+				// Trapezoid area of the two widths and the height. For edges of 250 and 250 and a
+				// height of 100, the ratio is 2.5 and the area is (250+250)*100/2 = 25000.
 				double areaCheck = (upWidth + width) * height / 2.0;
 				// Only ratios of at least 2.3, or from 1.4 up to below 2.0, take this branch.
 				// Ratios under 1.4 or from 2.0 up to below 2.3 take the else branch.
